@@ -535,7 +535,8 @@ namespace GaldaLin.TouchApp
       public enum BuildType
       {
          Normal,
-         Demo
+         Demo,
+         Preview
       }
 
    }

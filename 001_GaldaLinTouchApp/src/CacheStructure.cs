@@ -44,6 +44,7 @@ namespace GaldaLin.TouchApp
         BadRequest,
         NotFound,
         ServerError,
+        Gone,
         /// <summary>
         /// A virtual request/response mapping to mimic a seamless request for a canonical URI
         /// </summary>

@@ -7,6 +7,7 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 
 using GaldaLin.TouchApp.Viewer.Utils;
+using GaldaLin.TouchApp.Viewer.Android.Webservice;
 
 using SQLite.Net;
 using SQLite.Net.Platform.XamarinAndroid;
@@ -327,6 +328,39 @@ namespace GaldaLin.TouchApp.Viewer
 
             if (mre != null) mre.Set();
         }
+
+        /// <summary>
+        /// Saves the app info of a previewed app, built from its application view.
+        /// </summary>
+        public static Task UpdateAppInfo(ApplicationView view)
+        {
+            var info = new AppInfo
+            {
+                AppId = view.Id,
+                MemberId = view.MemberId,
+                WebUrl = view.WebUrl,
+                AppType = view.AppType,
+                IsActive = view.IsActive,
+                Build = AppInfo.BuildType.Preview,
+            };
+            if (view.NotificationHub != null)
+            {
+                info.AzureHubPath = view.NotificationHub.HubPath;
+                info.AzureConnectionString = view.NotificationHub.ConnectionString;
+            }
+            if (view.Properties != null && view.Properties.AndroidProperties != null)
+            {
+                info.GProjectNumber = view.Properties.AndroidProperties.GoogleProjectNumber;
+            }
+            var splash = Path.Combine(DataPath, SPLASH_FILENAME);
+            if (File.Exists(splash))
+            {
+                info.SplashImgName = splash;
+            }
+            return SaveAppInfo(info);
+        }
+
+        public const string SPLASH_FILENAME = "splash.png";
 
         public const int GEN_FILE_NUM_CHARS = 32;
         public const string GEN_FILE_SUFFIX = ".dat";

@@ -397,7 +397,7 @@ namespace GaldaLin.TouchApp.Viewer
             var now = DateTimeOffset.UtcNow;
             var requests =
                 from fd in ResponseFileMap.Values
-                let ci = new Utils.FastCacheInfo(fd)
+                let ci = new CacheInfo(fd)
                 where fd.AlwaysUpdate || (ci.IsCacheable && ci.IsFreshAtDateTime(now) == false) || (includeNonCacheable && ci.IsCacheable == false)
                 select new CacheUpdateRequest(fd);
             return requests;
@@ -419,6 +419,23 @@ namespace GaldaLin.TouchApp.Viewer
         public Task ExecuteUpdates(IEnumerable<BaseCacheRequest> requests, CancellationToken cancellationToken, IProgress<ProgressStatus> progress = null)
         {
             return Task.Run(() => PerformUpdates(requests, cancellationToken, progress), cancellationToken);
+        }
+
+        /// <summary>
+        /// Runs the requests into the cache; true when all of them went through.
+        /// </summary>
+        public async Task<bool> UpdateFromRequestAsync(IEnumerable<BaseCacheRequest> requests, CancellationToken cancellationToken = default(CancellationToken))
+        {
+            try
+            {
+                await ExecuteUpdates(requests, cancellationToken).ConfigureAwait(false);
+                return true;
+            }
+            catch (Exception x)
+            {
+                TraceLog.Warn(TAG, "Cache update did not complete: {0} - {1}", x.GetType().Name, x.Message);
+                return false;
+            }
         }
 
         void PerformUpdates(IEnumerable<BaseCacheRequest> requests, CancellationToken cancellationToken, IProgress<ProgressStatus> progress)
@@ -684,7 +701,7 @@ namespace GaldaLin.TouchApp.Viewer
 	                    }
 	                    else
 	                    {
-                            var appContext = Android.App.Application.Context;
+                            var appContext = global::Android.App.Application.Context;
 							var assetsList = appContext.Assets.List(string.Empty);
 							var yes = assetsList.Any(f => f.Contains("assets.xml"));
 							if (yes) {
@@ -719,7 +736,7 @@ namespace GaldaLin.TouchApp.Viewer
 			if(File.Exists(fName)){
 				return File.OpenRead(fName);
 			}
-            var appContext = Android.App.Application.Context;
+            var appContext = global::Android.App.Application.Context;
             var assetsList = appContext.Assets.List(string.Empty);
             // The bundled asset is matched by substring against the top-level asset names. A null
             // return means the path was found in neither place.

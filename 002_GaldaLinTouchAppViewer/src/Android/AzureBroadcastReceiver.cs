@@ -1,7 +1,6 @@
 using Android.App;
 using Android.Content;
 using Gcm.Client;
-using Microsoft.WindowsAzure.Messaging;
 
 namespace GaldaLin.TouchApp.Viewer.Android
 {

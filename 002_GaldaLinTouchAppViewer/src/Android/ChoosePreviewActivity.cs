@@ -214,7 +214,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 {
                     // Any failure here is reported as no connectivity and ends setup without
                     // touching the cache.
-                    appinfo = await AppDownloader.GetAppInfo(appid, email);
+                    appinfo = await AppInfoCache.GetAppInfoAsync(email, appid);
                 }
                 catch (Exception ex)
                 {
@@ -224,21 +224,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     return false;
                 }
 
-                // If several translation items share the language code, the last one wins. With no
-                // match an empty string is sent.
-                var translation = AppCore.DetectedTranslation
-                    .Items
-                    .LastOrDefault(i => i.LanguageCode == appinfo.GlobalLanguageCode);
-                var translatestr = translation == null ? string.Empty : translation.ItemValue;
-
-                var applicationView = new ApplicationView();
-                applicationView.Style = new Webservice.ApplicationStyle(AppCore.DetectedNetworkSize);
-                applicationView.AppID = appid;
-                applicationView.UserName = email;
-                applicationView.LangaugeCode = appinfo.GlobalLanguageCode;
-                applicationView.TranslateStr = translatestr;
-                applicationView.TranslateVersion = appinfo.TranslationVersion;
-
+                updater = new CacheUpdater(email, appid);
                 var cancelTokenSource = updater.CancelTokenSource = new CancellationTokenSource();
                 // Progress<T> posts to the context it was created on, the UI thread here. The null
                 // check covers reports that arrive after OnDestroy cleared the field.
@@ -253,13 +239,13 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     });
 
                 lblStatus.Text = "Downloading splash image...";
-                applicationView = await AppDownloader.GetApplicationView(applicationView);
+                var applicationView = await updater.GetAppViewAsync();
 
                 try
                 {
                     // A splash timeout does not abort setup. The image is cleared and setup goes
                     // on without it.
-                    await DownloadSpashImage(applicationView.SplashImg);
+                    await DownloadSpashImage(applicationView.Properties.AndroidProperties.ImageSplash);
                 }
                 catch (OperationCanceledException ex)
                 {
@@ -268,7 +254,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     lblStatus.Text =
                         @"Splash image did not load after 5 minutes. 
 Touch screen to download it again during app startup.";
-                    applicationView.SplashImg = null;
+                    applicationView.Properties.AndroidProperties.ImageSplash = null;
                 }
 
                 // App info update, hub registration and cache update run in parallel. Only app

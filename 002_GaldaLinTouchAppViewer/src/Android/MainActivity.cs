@@ -912,7 +912,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             if(pleaseRefresh && htmlScrollOffset == null)
             {
                 var data = new ConcurrentBag<BaseCacheRequest>();
-                data.Add(new ContentRequest(webViewClient.LastPageStarted, null, null));
+                data.Add(new CacheRequest(webViewClient.LastPageStarted));
                 Cache.Instance.UpdateFromRequestAsync(data).DeferToBackground();
             }
         }

@@ -79,7 +79,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
             // extra is later read in OpenUrl to choose between an external browser and
             // MainActivity.
-            extra = JsonUtility.Deserialize<LogExtraProperties>(data.Data);
+            extra = Newtonsoft.Json.JsonConvert.DeserializeObject<LogExtraProperties>(data.Data);
 
             Title.Text = data.Title;
             Date.Text = data.DateSent.ToShortDateString();

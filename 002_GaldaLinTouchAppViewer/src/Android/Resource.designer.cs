@@ -66,64 +66,68 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 		}
 		public partial class Id {
 			public const int Image = 2131165235;
-			public const int ListRow = 2131165234;
-			public const int btnAlways = 2131165198;
-			public const int btnBack = 2131165217;
-			public const int btnChooseApp = 2131165237;
-			public const int btnClearCache = 2131165241;
-			public const int btnDeletePush = 2131165226;
-			public const int btnDemo = 2131165189;
-			public const int btnNo = 2131165194;
-			public const int btnNotification = 2131165238;
-			public const int btnOnce = 2131165196;
-			public const int btnPreview = 2131165187;
-			public const int btnSharePush = 2131165225;
-			public const int btnUpdateApp = 2131165240;
-			public const int btnUpdateCache = 2131165239;
-			public const int btnUrl = 2131165223;
-			public const int btnWebviewBack = 2131165202;
-			public const int fragContainer = 2131165212;
+			public const int secondary_container = 2131165234;
+			public const int btnApproveAlways = 2131165198;
+			public const int btnBackButton = 2131165217;
+			public const int se_btnPreview = 2131165237;
+			public const int se_btnClearCache = 2131165241;
+			public const int imgDelete = 2131165226;
+			public const int BtnDemo = 2131165189;
+			public const int btnRejectSite = 2131165194;
+			public const int se_btnPushLogList = 2131165238;
+			public const int btnApproveOnce = 2131165196;
+			public const int BtnPreview = 2131165187;
+			public const int imgShare = 2131165225;
+			public const int se_btnCacheUpdateAll = 2131165240;
+			public const int se_btnCacheUpdate = 2131165239;
+			public const int lnkView = 2131165223;
+			public const int btnFixConnectivity = 2131165202;
+			public const int dialogFragContainer = 2131165212;
 			public const int frameHeaderLayout = 2131165236;
 			public const int frameMain = 2131165227;
-			public const int htmlStatus = 2131165213;
-			public const int htmlView = 2131165205;
-			public const int htmlViewFooter = 2131165211;
+			public const int HtmlStatus = 2131165213;
+			public const int HtmlView = 2131165205;
+			public const int FooterWebView = 2131165211;
 			public const int imageView1 = 2131165184;
-			public const int imgRefresh = 2131165208;
-			public const int imgRefreshPullDown = 2131165210;
-			public const int imgSettings = 2131165209;
-			public const int imgSplash = 2131165215;
-			public const int lblStatus = 2131165188;
+			public const int main_refresh = 2131165208;
+			public const int refreshPullDown = 2131165210;
+			public const int main_settings = 2131165209;
+			public const int SplashCustomImage = 2131165215;
+			public const int PreviewStatus = 2131165188;
 			public const int linearLayout1 = 2131165193;
 			public const int linearLayout2 = 2131165228;
 			public const int linearLayout3 = 2131165219;
 			public const int listDisplay = 2131165229;
 			public const int loadingPushLogs = 2131165232;
-			public const int loadingSpinner = 2131165206;
+			public const int LoadingSpinner = 2131165206;
 			public const int loadingSpinnerSplash = 2131165216;
 			public const int lstRow = 2131165233;
-			public const int lvPushLog = 2131165230;
-			public const int mainLayout = 2131165200;
-			public const int progressBar = 2131165190;
+			public const int lstPushLogs = 2131165230;
+			public const int appwrap = 2131165200;
+			public const int PreviewProgress = 2131165190;
 			public const int rootLayout = 2131165199;
-			public const int progressLayout = 2131165231;
+			public const int includeTransBar = 2131165231;
 			public const int relativeLayout1 = 2131165224;
-			public const int settingsLayout = 2131165207;
-			public const int splashLayout = 2131165214;
+			public const int main_settings_row = 2131165207;
+			public const int SplashCustomLayout = 2131165214;
 			public const int textView1 = 2131165203;
-			public const int txtAppId = 2131165186;
-			public const int txtCacheSize = 2131165242;
-			public const int txtCategory = 2131165221;
+			public const int PreviewAppId = 2131165186;
+			public const int se_txtCacheSize = 2131165242;
+			public const int txtCatName = 2131165221;
 			public const int txtDate = 2131165220;
-			public const int txtEmail = 2131165185;
-			public const int txtGeoPrompt = 2131165192;
+			public const int PreviewEmail = 2131165185;
+			public const int txtOrigin = 2131165192;
 			public const int txtMessage = 2131165222;
 			public const int txtTitle = 2131165218;
 			public const int view1 = 2131165195;
 			public const int view2 = 2131165197;
-			public const int webBackLayout = 2131165201;
-			public const int webFrameLayout = 2131165204;
+			public const int webViewBackLayout = 2131165201;
+			public const int webViewContainer = 2131165204;
 			public const int webView = 2131165191;
+			public const int se_btnHome = 2131165243;
+			public const int title = 2131165244;
+			public const int message = 2131165245;
+			public const int date_time = 2131165246;
 			static Id() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -135,25 +139,25 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			public const int ChoosePreview = 2130903040;
 			
 			// aapt resource value: 0x7f030001
-			public const int DisabledApp = 2130903041;
+			public const int DisabledLayout = 2130903041;
 			
 			// aapt resource value: 0x7f030002
-			public const int GeolocPrompt = 2130903042;
+			public const int geo_loc_fragment = 2130903042;
 			
 			// aapt resource value: 0x7f030003
 			public const int Main = 2130903043;
 			
 			// aapt resource value: 0x7f030004
-			public const int PushLogDetails = 2130903044;
+			public const int pushlog_details = 2130903044;
 			
 			// aapt resource value: 0x7f030005
-			public const int PushLogList = 2130903045;
+			public const int pushlog_listview = 2130903045;
 			
 			// aapt resource value: 0x7f030006
-			public const int PushLogListItem = 2130903046;
+			public const int PushLogTemplate = 2130903046;
 			
 			// aapt resource value: 0x7f030007
-			public const int Settings = 2130903047;
+			public const int settings = 2130903047;
 			static Layout() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 			}
@@ -212,6 +216,13 @@ namespace GaldaLin.TouchApp.Viewer.Android {
 			public const int proceed = 2130968598;
 
 			public const int start_page = 2130968580;
+
+			public const int local_file_path = 2130968602;
+
+			public const int new_notification = 2130968603;
+
+			public const int statusbar_offline = 2130968604;
+
 			
 			static String() {
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

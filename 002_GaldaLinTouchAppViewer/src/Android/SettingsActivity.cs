@@ -182,7 +182,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 }
             });
 
-            await Cache.Instance.UpdateCacheAsync(requests, progress, cts.Token);
+            await Cache.Instance.ExecuteUpdates(requests, cts.Token, progress);
 
             // A second pass picks up anything still needed after the first update. That pass is
             // limited to GetNeededCacheUpdates(true), even when the first pass was the full app
@@ -191,7 +191,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
             if (requests.Count > 0)
             {
-                await Cache.Instance.UpdateCacheAsync(requests, progress, cts.Token);
+                await Cache.Instance.ExecuteUpdates(requests, cts.Token, progress);
             }
 
             dialog.CancelEvent -= cancelHandler;

@@ -10,7 +10,7 @@ using GaldaLin.TouchApp.Viewer.Android.Webservice;
 
 namespace GaldaLin.TouchApp.Viewer.Android
 {
-    class CacheUpdaterOLD
+    class CacheUpdater
     {
         const string TAG = "CacheUpdater";
 
@@ -19,13 +19,22 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
         public string Email {get; protected set;}
         public string AppId {get; protected set;}
+        public CancellationTokenSource CancelTokenSource {get; set;}
 
-        public CacheUpdaterOLD(string email, string appId)
+        public CacheUpdater(string email, string appId)
         {
             if (string.IsNullOrWhiteSpace(email)) throw new ArgumentNullException("email");
             if (string.IsNullOrWhiteSpace(appId)) throw new ArgumentNullException("appId");
             Email = email;
             AppId = appId;
+        }
+
+        /// <summary>
+        /// Downloads all files in the app, cancelled through <see cref="CancelTokenSource"/>.
+        /// </summary>
+        public Task UpdateCache()
+        {
+            return DownloadAllFilesAsync(CancelTokenSource == null ? CancellationToken.None : CancelTokenSource.Token);
         }
 
         public Task<ApplicationView> GetAppViewAsync()
