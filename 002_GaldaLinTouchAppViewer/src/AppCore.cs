@@ -28,7 +28,7 @@ namespace GaldaLin.TouchApp.Viewer
 		public static ThreadSafeRandom Random { get { return _lzRand.Value; } }
         public static bool IsPreviewApp { get { return (_isPreviewApp ?? (_isPreviewApp = (BundleAppInfo.Build == AppInfo.BuildType.Preview))).Value; } }
         public static bool IsDisabled { get { return !IsPreviewApp && !CurrentAppInfo.IsActive; } }
-        public static Uri WSPath { get { return _BuildInfo.WSURI; } }
+        public static Uri WSPath { get { return BuildInfoData.WSURI; } }
 
         public static Task SaveAppInfo(AppInfo info)
         {

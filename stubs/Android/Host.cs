@@ -117,6 +117,7 @@ namespace Android.Host
         public static readonly List<ShownNotification> Notifications = new List<ShownNotification>();
         public static readonly List<Intent> SentToOtherApps = new List<Intent>();
         public static readonly List<string> Events = new List<string>();
+        public static readonly List<string> Logcat = new List<string>();
         internal static readonly List<(BroadcastReceiver receiver, IntentFilter filter)> Receivers = new List<(BroadcastReceiver, IntentFilter)>();
 
         public static Context Context => Application.Context;
@@ -146,6 +147,7 @@ namespace Android.Host
         public static Activity Top => ActivityManager.Top;
         public static IReadOnlyList<Activity> Stack => ActivityManager.Stack;
 
+        /// <summary>What the device shows of its own: downloads, answers to a page, new windows.</summary>
         public static void Log(string text)
         {
             lock (Events) Events.Add(text);

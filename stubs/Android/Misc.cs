@@ -89,7 +89,8 @@ namespace Android.Util
     {
         static int Write(string level, string tag, string msg)
         {
-            Device.Log($"{level}/{tag}: {msg}");
+            lock (Device.Logcat) Device.Logcat.Add($"{level}/{tag}: {msg}");
+            if (Environment.GetEnvironmentVariable("DEVICE_LOGCAT") == "1") Console.Error.WriteLine($"{level}/{tag}: {msg}");
             return 0;
         }
         public static int Error(string tag, string msg) => Write("E", tag, msg);
