@@ -64,7 +64,11 @@ namespace GaldaLin.TouchApp.Device
                 var ui = Android.Host.Device.Ui;
                 switch (words[0])
                 {
-                    case "tap": var v = Find<View>(words[1]); ui.Run(() => v.PerformClick()); break;
+                    case "tap":
+                        var v = Find<View>(words[1]);
+                        if (!Shown(v)) return "error: " + words[1] + " is not on the screen";
+                        ui.Run(() => v.PerformClick());
+                        break;
                     case "type": var t = Find<TextView>(words[1]); ui.Run(() => t.Text = rest); break;
                     case "back": ui.Run(() => Top.OnBackPressed()); break;
                     case "dialog": AnswerDialog(words[1] == "yes"); break;
@@ -102,6 +106,13 @@ namespace GaldaLin.TouchApp.Device
             }
             Settle();
             return Screen();
+        }
+
+        static bool Shown(View view)
+        {
+            for (var v = view; v != null; v = v.Parent)
+                if (v.Visibility != ViewStates.Visible) return false;
+            return true;
         }
 
         void AnswerDialog(bool yes)

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
+using GaldaLin.TouchApp.Server;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+namespace GaldaLin.TouchApp.Tests.Jobs
+{
+    /// <summary>The web service replacement on a free loopback port, over a copy of its shipped data.</summary>
+    public sealed class Server : IDisposable
+    {
+        WebApplication _app;
+        public string Data { get; } = Temp.Folder("server");
+        public string Url { get; private set; }
+
+        public Server()
+        {
+            Copy(Path.Combine(AppContext.BaseDirectory, "data"), Data);
+            Start();
+        }
+
+        void Start(string url = "http://127.0.0.1:0")
+        {
+            _app = WebService.Build(new[] { "--urls", url, "--data", Data });
+            _app.StartAsync().Wait();
+            Url = _app.Urls.First();
+        }
+
+        public void Stop() => _app.StopAsync().Wait();
+        public void Restart() => Start(Url);
+        public void Dispose() => _app.DisposeAsync().AsTask().Wait();
+
+        static void Copy(string from, string to)
+        {
+            foreach (var file in Directory.EnumerateFiles(from, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(to, Path.GetRelativePath(from, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+        }
+
+        /// <summary>A Normal build's app settings for an app of this server.</summary>
+        public string NormalAppInfo(int id, bool push = true, bool footer = true) =>
+            $"<AppInfo id=\"{id}\"><WebUrl>{Url}/apps/{id}/index.html</WebUrl><MemberEmail>owner@example.com</MemberEmail><MemberId>7</MemberId>" +
+            "<SplashImgName>splash.png</SplashImgName>" +
+            (push ? "<GProjectNumber>123456789012</GProjectNumber><AzureConnectionString>Endpoint=sb://localhost/;SharedAccessKey=test</AzureConnectionString>" : "") +
+            (footer ? $"<FooterBaseUri>{Url}/apps/{id}/footer.html</FooterBaseUri>" : "") +
+            (push ? $"<AzureHubPath>app{id}</AzureHubPath>" : "") + "</AppInfo>";
+    }
+
+    static class Temp
+    {
+        public static string Folder(string name)
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "galdalin-tests", name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+    }
+
+    /// <summary>
+    /// The device of stubs/Device with the app on it, driven through its command class. Each phone
+    /// loads the app and the stand-ins afresh, so that no state is shared with another phone.
+    /// </summary>
+    public sealed class Phone
+    {
+        readonly dynamic _session;
+        readonly Assembly _android;
+        public string Data { get; }
+        public string Screen { get; private set; }
+
+        public Phone(Server server, string appInfo = null, string data = null)
+        {
+            Data = data ?? Temp.Folder("phone");
+            var assets = Temp.Folder("assets");
+            File.WriteAllText(Path.Combine(assets, "buildinfo.xml"),
+                $"<BuildInfo><WebServiceAddress>{server.Url}/Data.asmx</WebServiceAddress><WSURI>{server.Url}/api/</WSURI></BuildInfo>");
+            if (appInfo != null) File.WriteAllText(Path.Combine(assets, "appinfo.xml"), appInfo);
+
+            var context = new DeviceLoadContext();
+            var device = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
+            _android = context.LoadFromAssemblyName(new AssemblyName("Mono.Android"));
+            _session = Activator.CreateInstance(device.GetType("GaldaLin.TouchApp.Device.Session"), Data, new List<string> { assets });
+            Screen = _session.Launch();
+        }
+
+        public string Do(string line) => Screen = _session.Execute(line);
+
+        /// <summary>The view of that id on the top screen.</summary>
+        public dynamic View(string id) =>
+            ((object)_session).GetType().GetMethod("Find").MakeGenericMethod(_android.GetType("Android.Views.View")).Invoke(_session, new object[] { id });
+
+        /// <summary>A static member of the device: what it shows and the state it keeps.</summary>
+        public object Device(string member)
+        {
+            var type = _android.GetType("Android.Host.Device");
+            return (object)type.GetProperty(member)?.GetValue(null) ?? type.GetField(member).GetValue(null);
+        }
+
+        public string PathOf(string relPath) => Path.Combine(Data, relPath);
+
+        /// <summary>Waits for what a background task of the app leaves behind.</summary>
+        public static void Eventually(Func<bool> condition, int ms = 10000)
+        {
+            var end = Environment.TickCount64 + ms;
+            while (!condition())
+            {
+                if (Environment.TickCount64 > end) Assert.Fail("condition not met in time");
+                Thread.Sleep(50);
+            }
+        }
+
+        class DeviceLoadContext : AssemblyLoadContext
+        {
+            protected override Assembly Load(AssemblyName name)
+            {
+                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return File.Exists(path) && !name.Name.StartsWith("System.") && !name.Name.StartsWith("Microsoft.") ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+    }
+}

@@ -1,0 +1,102 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+
+namespace GaldaLin.TouchApp.Tests.Jobs
+{
+    public class PreviewJobTests
+    {
+        static string Hub(Phone phone) => File.Exists(phone.PathOf("hub_registrations.log")) ? File.ReadAllText(phone.PathOf("hub_registrations.log")) : "";
+
+        static void Preview(Phone phone, string email = "owner@example.com", string appId = "42")
+        {
+            phone.Do("type PreviewEmail " + email);
+            phone.Do("type PreviewAppId " + appId);
+            phone.Do("tap BtnPreview");
+        }
+
+        [Fact]
+        public void LaunchOpensTheChooserOrTheMainScreen()
+        {
+            using var server = new Server();
+            var preview = new Phone(server);
+            Assert.StartsWith("== ChoosePreviewActivity", preview.Screen);
+            Assert.Contains("[PreviewEmail] EditText \"\"", preview.Screen);
+
+            var normal = new Phone(server, server.NormalAppInfo(42));
+            Assert.StartsWith("== MainActivity   [stack: MainActivity]", normal.Screen);
+            Assert.Contains("\"Corner Bakery\"", normal.Screen);
+        }
+
+        [Fact]
+        public void PreviewingAnAppStoresItAndOpensItFromTheCache()
+        {
+            using var server = new Server();
+            var phone = new Phone(server);
+
+            Preview(phone);
+
+            Assert.StartsWith("== MainActivity   [stack: MainActivity]", phone.Screen);
+            Assert.Contains($"[HtmlView] WebView {server.Url}/apps/42/index.html \"Corner Bakery\"", phone.Screen);
+            var info = XDocument.Load(phone.PathOf("app_data/appinfo.xml")).Root;
+            Assert.Equal("42", (string)info.Attribute("id"));
+            Assert.Equal("Preview", (string)info.Element("Build"));
+            Assert.True(File.Exists(phone.PathOf("app_data/splash.png")));
+            var stored = XDocument.Load(phone.PathOf("app_cache/assets.xml")).Root.Elements("fileData").Select(f => (string)f.Attribute("path")).ToList();
+            Assert.Contains("42/index.html", stored);
+            Assert.Contains("42/files/menu.pdf", stored);
+            Assert.All(stored, p => Assert.True(File.Exists(phone.PathOf("app_cache/" + p)), p));
+            Phone.Eventually(() => Hub(phone).Contains("tags=appId_42"));
+
+            server.Stop();
+            phone.Do("net off");
+            phone.Do("fling down");
+            phone.Do("tap main_refresh");
+            Assert.Contains($"[HtmlView] WebView {server.Url}/apps/42/index.html \"Corner Bakery\"", phone.Screen);
+        }
+
+        [Fact]
+        public void PreviewErrorsLeaveTheChooser()
+        {
+            using var server = new Server();
+            var phone = new Phone(server);
+
+            phone.Do("tap BtnPreview");
+            Assert.Contains("[PreviewStatus] TextView \"Email and Application Id are required\"", phone.Screen);
+
+            Preview(phone, "someone@example.com");
+            Assert.StartsWith("== ChoosePreviewActivity", phone.Screen);
+            Assert.DoesNotContain("(disabled)", phone.Screen);
+            Assert.False(File.Exists(phone.PathOf("app_data/appinfo.xml")));
+            Assert.False(File.Exists(phone.PathOf("app_cache/assets.xml")));
+
+            server.Stop();
+            Preview(phone);
+            Assert.Contains("No connectivity.  Please connect to the internet and try again.", phone.Screen);
+        }
+
+        [Fact]
+        public void DemoEmptiesThePreviewAndShowsTheBundledHomePage()
+        {
+            using var server = new Server();
+            var phone = new Phone(server);
+            Preview(phone);
+            phone.Do("push msg=Hello title=News id=5");
+            Assert.Contains("notification 1: News | Hello", phone.Screen);
+            phone.Do("fling down");
+            phone.Do("tap main_settings");
+            phone.Do("tap se_btnPreview");
+            Assert.Contains("[PreviewEmail] EditText \"owner@example.com\"", phone.Screen);
+
+            phone.Do("tap BtnDemo");
+
+            Assert.StartsWith("== MainActivity   [stack: MainActivity]", phone.Screen);
+            Assert.Contains("[HtmlView] WebView file:///android_asset/Demo/home.html \"Demo\"", phone.Screen);
+            Assert.DoesNotContain("notification 1", phone.Screen);
+            Assert.False(File.Exists(phone.PathOf("app_data/appinfo.xml")));
+            Assert.Empty(Directory.GetFileSystemEntries(phone.PathOf("app_cache")));
+            Phone.Eventually(() => Hub(phone).TrimEnd().EndsWith("tags="));
+        }
+    }
+}
