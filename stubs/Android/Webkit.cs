@@ -173,15 +173,16 @@ namespace Android.Webkit
             var client = Client;
             Device.Ui.Track(Task.Run(async () =>
             {
-                Device.Ui.Run(() => client?.OnPageStarted(this, url, null));
                 try
                 {
                     var (html, mime, disposition) = await Fetch(client, url);
                     if (disposition != null || !(mime.StartsWith("text/html") || mime.StartsWith("text/plain")))
                     {
+                        // Not a page: the browser hands it to the download listener and stays where it is.
                         Device.Ui.Run(() => DownloadListener?.OnDownloadStart(url, Settings.UserAgentString, disposition, mime, html.Length));
                         return;
                     }
+                    Device.Ui.Run(() => client?.OnPageStarted(this, url, null));
                     foreach (var sub in WebUtility.SubResources(html))
                     {
                         if (!Uri.TryCreate(new Uri(url), sub, out var subUrl)) continue;
@@ -194,6 +195,7 @@ namespace Android.Webkit
                 {
                     Device.Ui.Run(() =>
                     {
+                        client?.OnPageStarted(this, url, null);
                         client?.OnReceivedError(this, error.Code, error.Message, url);
                         client?.OnPageFinished(this, url);
                     });

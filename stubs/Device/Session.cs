@@ -76,7 +76,7 @@ namespace GaldaLin.TouchApp.Device
                     case "scroll": var l = Find<ListView>(words[1]); ui.Run(() => l.ScrollToEnd()); break;
                     case "link":
                         var w = Find<WebView>(words[1]);
-                        ui.Run(() => w.FollowLink(w.Url == null ? words[2] : new Uri(new Uri(w.Url), words[2]).ToString()));
+                        ui.Run(() => w.FollowLink(w.Url == null ? rest : new Uri(new Uri(w.Url), rest).ToString()));
                         break;
                     case "pull": Touch(MainWebView(), (0, MotionEventActions.Down, 40), (400, MotionEventActions.Move, 50), (800, MotionEventActions.Move, 400), (1600, MotionEventActions.Up, 400)); break;
                     case "fling":

@@ -39,7 +39,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
             {
                 LastPageStarted = uri;
             }
-            StartPage(url);
             var handler = PageStarted;
             if (handler != null) handler(this, new WebViewPageStartedEventArgs(view, url, favicon));
         }
@@ -66,11 +65,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
         }
 
         /// <summary>
-        /// A page begins to load.
-        /// </summary>
-        protected virtual void StartPage(string url) { }
-
-        /// <summary>
         /// The cache requests that the finished page gave, if any.
         /// </summary>
         protected virtual ConcurrentBag<BaseCacheRequest> FinishPage(string url)
@@ -95,11 +89,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
         ConcurrentBag<BaseCacheRequest> _requests = new ConcurrentBag<BaseCacheRequest>();
 
         public InterceptingWebClient(bool online) : base(online) { }
-
-        protected override void StartPage(string url)
-        {
-            _requests = new ConcurrentBag<BaseCacheRequest>();
-        }
 
         protected override ConcurrentBag<BaseCacheRequest> FinishPage(string url)
         {

@@ -51,9 +51,10 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     _main.StartActivityForResult(new Intent(_main, typeof(PushLogListActivity)), 0);
                     break;
                 case FooterCommands.ACTION_BROWSE:
-                    if (!string.IsNullOrWhiteSpace(link.Data))
+                    System.Uri target;
+                    if (!string.IsNullOrWhiteSpace(link.Data) && System.Uri.TryCreate(new System.Uri(view.Url), link.Data, out target))
                     {
-                        _main.LoadUrl(link.Data);
+                        _main.LoadUrl(target.AbsoluteUri);
                     }
                     break;
                 case FooterCommands.ACTION_SHARE:

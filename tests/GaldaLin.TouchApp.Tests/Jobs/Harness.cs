@@ -105,6 +105,30 @@ namespace GaldaLin.TouchApp.Tests.Jobs
 
         public string PathOf(string relPath) => Path.Combine(Data, relPath);
 
+        /// <summary>The stored copy of a URL, as the cache index maps it, or null.</summary>
+        public string Cached(string url)
+        {
+            var index = PathOf("app_cache/assets.xml");
+            if (!File.Exists(index)) return null;
+            var entry = System.Xml.Linq.XDocument.Load(index).Root.Elements("fileData").FirstOrDefault(f => (string)f.Attribute("uri") == url);
+            return entry == null ? null : File.ReadAllText(PathOf("app_cache/" + (string)entry.Attribute("path")));
+        }
+
+        /// <summary>A finger on the main web view: (milliseconds, 0 down / 1 up / 2 move, y).</summary>
+        public string Touch(params (long time, int action, float y)[] moves)
+        {
+            var motion = _android.GetType("Android.Views.MotionEvent");
+            var actions = _android.GetType("Android.Views.MotionEventActions");
+            var view = View("HtmlView");
+            foreach (var (time, action, y) in moves)
+            {
+                var e = motion.GetMethod("Obtain").Invoke(null, new object[] { time, Enum.ToObject(actions, action), 300f, y });
+                var ui = Device("Ui");
+                ui.GetType().GetMethod("Run").Invoke(ui, new object[] { (Action)(() => view.DispatchTouch((dynamic)e)) });
+            }
+            return Do("screen");
+        }
+
         /// <summary>Waits for what a background task of the app leaves behind.</summary>
         public static void Eventually(Func<bool> condition, int ms = 10000)
         {
