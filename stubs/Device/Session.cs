@@ -133,12 +133,16 @@ namespace GaldaLin.TouchApp.Device
 
         static void Push(IEnumerable<string> pairs)
         {
-            var intent = new Intent(GcmMessage);
-            foreach (var pair in pairs)
+            // key=value pairs; a word without "=" goes on with the value before it ("msg=Hello there").
+            var extras = new List<KeyValuePair<string, string>>();
+            foreach (var word in pairs)
             {
-                var kv = pair.Split('=', 2);
-                intent.PutExtra(kv[0], kv.Length > 1 ? kv[1] : "");
+                var kv = word.Split('=', 2);
+                if (kv.Length == 2 || extras.Count == 0) extras.Add(new KeyValuePair<string, string>(kv[0], kv.Length > 1 ? kv[1] : ""));
+                else extras[^1] = new KeyValuePair<string, string>(extras[^1].Key, extras[^1].Value + " " + word);
             }
+            var intent = new Intent(GcmMessage);
+            foreach (var (key, value) in extras) intent.PutExtra(key, value);
             var receiverType = Android.Host.Device.App.GetTypes().First(t => typeof(BroadcastReceiver).IsAssignableFrom(t)
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(GcmMessage)));
             Android.Host.Device.Ui.Run(() => ((BroadcastReceiver)Activator.CreateInstance(receiverType)).OnReceive(Android.Host.Device.Context, intent));

@@ -196,13 +196,13 @@ namespace GaldaLin.TouchApp.Viewer.Android
         }
 
         /// <summary>
-        /// Skips e.Page plus startInc entries from the newest logs and appends up to maxGet more;
-        /// an empty fetch changes nothing.
+        /// Skips e.Page pages of maxGet entries, plus startInc, from the newest logs and appends up to
+        /// maxGet more; an empty fetch changes nothing.
         /// </summary>
         public void onLoadMore(Object sender, EndlessListEvent e)
         {
             var results = AppCore.PushLogDB.GetLatestDecending()
-                                           .Skip(e.Page + startInc)
+                                           .Skip(e.Page * maxGet + startInc)
                                            .Take(maxGet).ToList();
 
             if(results.Count == 0){return;}
