@@ -84,12 +84,13 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
+        bool _started, _resumed;
         internal void Create() => OnCreate(null);
-        internal void Start() => OnStart();
-        internal void Resume() => OnResume();
-        internal void Pause() => OnPause();
-        internal void Stop() => OnStop();
-        internal void Destroy() { Destroyed = true; OnDestroy(); }
+        internal void Start() { if (_started) return; _started = true; OnStart(); }
+        internal void Resume() { if (_resumed) return; Start(); _resumed = true; OnResume(); }
+        internal void Pause() { if (!_resumed) return; _resumed = false; OnPause(); }
+        internal void Stop() { Pause(); if (!_started) return; _started = false; OnStop(); }
+        internal void Destroy() { if (Destroyed) return; Stop(); Destroyed = true; OnDestroy(); }
         internal void NewIntent(Intent intent) => OnNewIntent(intent);
         internal void ActivityResult(int code, Result result, Intent data) => OnActivityResult(code, result, data);
 

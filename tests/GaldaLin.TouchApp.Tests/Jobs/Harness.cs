@@ -75,7 +75,7 @@ namespace GaldaLin.TouchApp.Tests.Jobs
         public string Data { get; }
         public string Screen { get; private set; }
 
-        public Phone(Server server, string appInfo = null, string data = null)
+        public Phone(Server server, string appInfo = null, string data = null, string appDir = null)
         {
             Data = data ?? Temp.Folder("phone");
             var assets = Temp.Folder("assets");
@@ -83,8 +83,8 @@ namespace GaldaLin.TouchApp.Tests.Jobs
                 $"<BuildInfo><WebServiceAddress>{server.Url}/Data.asmx</WebServiceAddress><WSURI>{server.Url}/api/</WSURI></BuildInfo>");
             if (appInfo != null) File.WriteAllText(Path.Combine(assets, "appinfo.xml"), appInfo);
 
-            var context = new DeviceLoadContext();
-            var device = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Device.dll"));
+            var context = new DeviceLoadContext(appDir ?? AppContext.BaseDirectory);
+            var device = context.LoadFromAssemblyPath(Path.Combine(appDir ?? AppContext.BaseDirectory, "Device.dll"));
             _android = context.LoadFromAssemblyName(new AssemblyName("Mono.Android"));
             _session = Activator.CreateInstance(device.GetType("GaldaLin.TouchApp.Device.Session"), Data, new List<string> { assets });
             Screen = _session.Launch();
@@ -114,6 +114,18 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             return entry == null ? null : File.ReadAllText(PathOf("app_cache/" + (string)entry.Attribute("path")));
         }
 
+        /// <summary>Sets a long in the app's own preferences, as the app would.</summary>
+        public void SetPreference(string key, long value)
+        {
+            var context = _android.GetType("Android.App.Application").GetProperty("Context").GetValue(null);
+            var mode = Enum.ToObject(_android.GetType("Android.Content.FileCreationMode"), 0);
+            var prefs = context.GetType().GetMethod("GetSharedPreferences").Invoke(context, new object[] { "PreferencesFile", mode });
+            var editor = _android.GetType("Android.Content.ISharedPreferences").GetMethod("Edit").Invoke(prefs, null);
+            var editorType = _android.GetType("Android.Content.ISharedPreferencesEditor");
+            editorType.GetMethod("PutLong").Invoke(editor, new object[] { key, value });
+            editorType.GetMethod("Commit").Invoke(editor, null);
+        }
+
         /// <summary>A finger on the main web view: (milliseconds, 0 down / 1 up / 2 move, y).</summary>
         public string Touch(params (long time, int action, float y)[] moves)
         {
@@ -140,11 +152,27 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             }
         }
 
+        /// <summary>A copy of the app's folder, whose assets a test may change.</summary>
+        public static string CopyOfApp()
+        {
+            var dir = Temp.Folder("app");
+            foreach (var file in Directory.EnumerateFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(dir, Path.GetRelativePath(AppContext.BaseDirectory, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            return dir;
+        }
+
         class DeviceLoadContext : AssemblyLoadContext
         {
+            readonly string _dir;
+            public DeviceLoadContext(string dir) { _dir = dir; }
+
             protected override Assembly Load(AssemblyName name)
             {
-                var path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                var path = Path.Combine(_dir, name.Name + ".dll");
                 return File.Exists(path) && !name.Name.StartsWith("System.") && !name.Name.StartsWith("Microsoft.") ? LoadFromAssemblyPath(path) : null;
             }
         }
