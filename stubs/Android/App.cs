@@ -251,11 +251,10 @@ namespace Android.App
         readonly Host.Dialog _shown;
         public ProgressDialog(Context context)
         {
-            _shown = new Host.Dialog { Progress = () => Progress + "/" + Max, Negative = () => CancelEvent?.Invoke(this, EventArgs.Empty) };
+            _shown = new Host.Dialog { Progress = () => Progress.ToString(), Negative = () => CancelEvent?.Invoke(this, EventArgs.Empty) };
         }
         public event EventHandler CancelEvent;
         public int Progress { get; set; }
-        public int Max { get; set; }
         public void SetMessage(string message) => _shown.Message = message;
         public void SetCancelable(bool cancelable) { }
         public void Show() => Device.Dialog = _shown;
@@ -428,11 +427,11 @@ namespace Android.App
                 var message = new HttpRequestMessage(HttpMethod.Get, request.Uri.ToString());
                 foreach (var (name, value) in request.Headers) message.Headers.TryAddWithoutValidation(name, value);
                 using var response = await client.SendAsync(message);
-                var name_ = response.Content.Headers.ContentDisposition?.FileNameStar ?? response.Content.Headers.ContentDisposition?.FileName
-                            ?? Path.GetFileName(new Uri(request.Uri.ToString()).LocalPath);
+                var fileName = response.Content.Headers.ContentDisposition?.FileNameStar ?? response.Content.Headers.ContentDisposition?.FileName
+                               ?? Path.GetFileName(new Uri(request.Uri.ToString()).LocalPath);
                 var folder = Path.Combine(Device.DataDirectory, "Download");
                 Directory.CreateDirectory(folder);
-                var path = Path.Combine(folder, name_.Trim('"'));
+                var path = Path.Combine(folder, fileName.Trim('"'));
                 await File.WriteAllBytesAsync(path, await response.Content.ReadAsByteArrayAsync());
                 Device.Log($"download {id} complete: {path}");
             }));

@@ -18,7 +18,7 @@ namespace Android.Content
     public enum ActivityFlags
     {
         NewTask = 0x10000000, ClearTop = 0x04000000, ClearTask = 0x00008000,
-        NoUserAction = 0x00040000, TaskOnHome = 0x00004000, SingleTop = 0x20000000,
+        NoUserAction = 0x00040000, TaskOnHome = 0x00004000,
     }
 
     public class ActivityNotFoundException : Exception { }
@@ -99,11 +99,9 @@ namespace Android.Content
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ActionInsert = "android.intent.action.INSERT";
-        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionBootCompleted = "android.intent.action.BOOT_COMPLETED";
         public const string ExtraText = "android.intent.extra.TEXT";
         public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
 
         public Intent() { }
         public Intent(string action) { Action = action; }
@@ -124,9 +122,7 @@ namespace Android.Content
         public Intent SetType(string type) { Type = type; return this; }
         public Intent PutExtra(string key, string value) { Ensure().Put(key, value); return this; }
         public Intent PutExtra(string key, int value) { Ensure().Put(key, value); return this; }
-        public Intent PutExtra(string key, long value) { Ensure().Put(key, value); return this; }
         public Intent PutExtra(string key, bool value) { Ensure().Put(key, value); return this; }
-        public Intent PutExtra(string key, string[] value) { Ensure().Put(key, value); return this; }
         public string GetStringExtra(string key) => _extras?.GetString(key);
         public int GetIntExtra(string key, int def) => _extras != null && _extras.Values.TryGetValue(key, out var v) && v is int i ? i : def;
 
@@ -135,7 +131,7 @@ namespace Android.Content
             var parts = new List<string> { Action ?? Component?.Name };
             if (Data != null) parts.Add(Data.ToString());
             if (Type != null) parts.Add(Type);
-            if (_extras != null) parts.AddRange(_extras.Values.Select(kv => kv.Key + "=" + (kv.Value is string[] a ? string.Join(",", a) : kv.Value)));
+            if (_extras != null) parts.AddRange(_extras.Values.Select(kv => kv.Key + "=" + kv.Value));
             return string.Join(" ", parts);
         }
     }

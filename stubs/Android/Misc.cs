@@ -46,7 +46,7 @@ namespace Android.Graphics.Drawables
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Kitkat = 19, Lollipop = 21 }
+    public enum BuildVersionCodes { Lollipop = 21 }
 
     public static class Build
     {
@@ -81,7 +81,6 @@ namespace Android.Util
     public class DisplayMetrics
     {
         public int HeightPixels { get; } = 1280;
-        public int WidthPixels { get; } = 720;
         public int DensityDpi { get; } = 160;
     }
 

@@ -142,7 +142,6 @@ namespace Android.Views
         public static MotionEvent Obtain(long eventTime, MotionEventActions action, float x, float y) =>
             new MotionEvent { EventTime = eventTime, Action = action, X = x, Y = y };
         public float GetY() => Y;
-        public float GetX() => X;
         public float GetAxisValue(Axis axis) => axis == Axis.Y ? Y : X;
     }
 

@@ -105,14 +105,17 @@ namespace GaldaLin.TouchApp.Tests.Jobs
 
         public string PathOf(string relPath) => Path.Combine(Data, relPath);
 
-        /// <summary>The stored copy of a URL, as the cache index maps it, or null.</summary>
-        public string Cached(string url)
+        /// <summary>The file that keeps a URL, as the cache index maps it, or null.</summary>
+        public string CachedFile(string url)
         {
             var index = PathOf("app_cache/assets.xml");
             if (!File.Exists(index)) return null;
             var entry = System.Xml.Linq.XDocument.Load(index).Root.Elements("fileData").FirstOrDefault(f => (string)f.Attribute("uri") == url);
-            return entry == null ? null : File.ReadAllText(PathOf("app_cache/" + (string)entry.Attribute("path")));
+            return entry == null ? null : PathOf("app_cache/" + (string)entry.Attribute("path"));
         }
+
+        /// <summary>The stored copy of a URL, or null.</summary>
+        public string Cached(string url) => CachedFile(url) is string file ? File.ReadAllText(file) : null;
 
         /// <summary>Sets a long in the app's own preferences, as the app would.</summary>
         public void SetPreference(string key, long value)

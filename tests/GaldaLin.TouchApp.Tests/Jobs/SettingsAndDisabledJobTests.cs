@@ -26,7 +26,7 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             File.WriteAllText(Path.Combine(server.Data, "42/cache-control.txt"), "max-age=0");
             var phone = new Phone(server, server.NormalAppInfo(42));
             phone.Do("link HtmlView about.html");
-            var index = phone.Cached($"{server.Url}/apps/42/index.html");
+            var index = phone.CachedFile($"{server.Url}/apps/42/index.html");
             File.WriteAllText(Path.Combine(server.Data, "42/www/about.html"), "<html><body>Cakes too.</body></html>");
 
             Settings(phone);
@@ -34,7 +34,8 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.Contains("dialog: Update Cache now? [yes/no]", phone.Do("tap se_btnCacheUpdate"));
             phone.Do("dialog yes");
             Assert.DoesNotContain("dialog:", phone.Screen);
-            Assert.Equal(index, phone.Cached($"{server.Url}/apps/42/index.html"));
+            Assert.Equal(index, phone.CachedFile($"{server.Url}/apps/42/index.html"));
+            Assert.Contains("Corner Bakery", File.ReadAllText(index));
             Assert.Contains("Cakes too.", phone.Cached($"{server.Url}/apps/42/about.html"));
 
             Assert.Contains("dialog: Update App now? [yes/no]", phone.Do("tap se_btnCacheUpdateAll"));
