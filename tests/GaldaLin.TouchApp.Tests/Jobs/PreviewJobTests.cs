@@ -96,6 +96,8 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.DoesNotContain("notification 1", phone.Screen);
             Assert.False(File.Exists(phone.PathOf("app_data/appinfo.xml")));
             Assert.Empty(Directory.GetFileSystemEntries(phone.PathOf("app_cache")));
+            using (var db = new SQLite.SQLiteConnection(phone.PathOf("app_data/PushLog.db")))
+                Assert.Equal(0, db.ExecuteScalar<int>("SELECT COUNT(*) FROM Logs"));
             Phone.Eventually(() => Hub(phone).TrimEnd().EndsWith("tags="));
         }
     }
