@@ -68,8 +68,9 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.Contains("Now also cakes.", phone.Cached($"{server.Url}/apps/42/about.html"));
 
             Assert.Contains("[main_refresh]", phone.Do("fling down"));
-            Thread.Sleep(3500);
-            Assert.DoesNotContain("[main_refresh]", phone.Do("screen"));
+            Thread.Sleep(1500);
+            Assert.Contains("[main_refresh]", phone.Do("screen"));
+            Phone.Eventually(() => !phone.Do("screen").Contains("[main_refresh]"));
             phone.Do("fling down");
             Assert.DoesNotContain("[main_refresh]", phone.Do("fling up"));
 
