@@ -20,7 +20,7 @@ namespace GaldaLin.TouchApp.Viewer
         protected override HttpWebRequest MakeRequest()
         {
             var req = base.MakeRequest();
-            var reval = new CacheInfo(_fileData).MakeRevalidationHeaders();
+            var reval = _fileData.CacheInfo.MakeRevalidationHeaders();
             if (reval != null)
             {
                 string value;

@@ -164,7 +164,7 @@ namespace Android.App
             foreach (var a in above) { a.Pause(); }
             existing.Intent = intent;
             existing.NewIntent(intent);
-            if (above.Count > 0) { existing.Start(); existing.Resume(); }
+            if (above.Count > 0) existing.Resume();
             foreach (var a in above) Close(a);
             Device.Ui.Enqueue(Layout);
         }
@@ -179,19 +179,13 @@ namespace Android.App
             previous?.Pause();
             _stack.Add(activity);
             activity.Create();
-            if (!activity.IsFinishing)
-            {
-                activity.Start();
-                activity.Resume();
-            }
-            if (previous != null && !previous.IsFinishing && !previous.Destroyed) previous.Stop();
+            if (!activity.IsFinishing) activity.Resume();
+            if (previous != null && !previous.IsFinishing) previous.Stop();
             Device.Ui.Enqueue(Layout);
         }
 
         static void Close(Activity a)
         {
-            if (a.Destroyed) return;
-            a.Stop();
             a.Destroy();
             _stack.Remove(a);
         }
@@ -205,8 +199,7 @@ namespace Android.App
             if (activity.Caller != null && _stack.Contains(activity.Caller))
                 activity.Caller.ActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             var top = _stack.LastOrDefault();
-            if (wasTop && top != null && !top.IsFinishing) { top.Start(); top.Resume(); }
-            activity.Stop();
+            if (wasTop && top != null && !top.IsFinishing) top.Resume();
             activity.Destroy();
             Device.Ui.Enqueue(Layout);
         }

@@ -185,6 +185,7 @@ namespace GaldaLin.TouchApp.Server
             {
                 var assets = new AssetsFile { StartUri = new Uri(Info(baseUrl).WebUrl) };
                 var www = Path.Combine(_dir, "www");
+                var cacheControl = CacheControl(_dir);
                 foreach (var file in WebFiles())
                 {
                     var url = new Uri($"{baseUrl}/apps/{_id}/{file}");
@@ -193,7 +194,7 @@ namespace GaldaLin.TouchApp.Server
                     {
                         ["Content-Type"] = ContentTypes.TryGetContentType(file, out var type) ? type : "application/octet-stream",
                         ["Last-Modified"] = new DateTimeOffset(modified).ToString("r"),
-                        ["Cache-Control"] = CacheControl(_dir),
+                        ["Cache-Control"] = cacheControl,
                     };
                     assets.ResponseFileMap[url] = new FileData($"{_id}/{file}", url, headers, DateTimeOffset.UtcNow);
                 }
