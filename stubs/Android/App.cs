@@ -61,7 +61,7 @@ namespace Android.App
         internal Activity Caller;
         internal Result ResultCode = Result.Canceled;
         internal Intent ResultData;
-        internal bool Destroyed;
+        internal bool Destroyed, Created;
 
         public Intent Intent { get; set; }
         public bool IsFinishing { get; private set; }
@@ -85,12 +85,12 @@ namespace Android.App
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         bool _started, _resumed;
-        internal void Create() => OnCreate(null);
+        internal void Create() { Created = true; OnCreate(null); }
         internal void Start() { if (_started) return; _started = true; OnStart(); }
         internal void Resume() { if (_resumed) return; Start(); _resumed = true; OnResume(); }
         internal void Pause() { if (!_resumed) return; _resumed = false; OnPause(); }
         internal void Stop() { Pause(); if (!_started) return; _started = false; OnStop(); }
-        internal void Destroy() { if (Destroyed) return; Stop(); Destroyed = true; OnDestroy(); }
+        internal void Destroy() { if (Destroyed) return; Stop(); Destroyed = true; if (Created) OnDestroy(); }
         internal void NewIntent(Intent intent) => OnNewIntent(intent);
         internal void ActivityResult(int code, Result result, Intent data) => OnActivityResult(code, result, data);
 
@@ -130,7 +130,8 @@ namespace Android.App
         public static IReadOnlyList<Activity> Stack => _stack;
         public static Activity Top => _stack.LastOrDefault(a => !a.IsFinishing) ?? _stack.LastOrDefault();
 
-        public static void Start(Intent intent, Activity caller, int requestCode)
+        /// <summary>Starts an activity; one that is not <paramref name="create"/>d waits in the stack until the user comes back to it.</summary>
+        public static void Start(Intent intent, Activity caller, int requestCode, bool create = true)
         {
             if (intent.Component == null)
             {
@@ -138,17 +139,17 @@ namespace Android.App
                 lock (Device.SentToOtherApps) Device.SentToOtherApps.Add(intent);
                 return;
             }
-            Device.Ui.Enqueue(() => Launch(intent, caller, requestCode));
+            Device.Ui.Enqueue(() => Launch(intent, caller, requestCode, create));
         }
 
-        static void Launch(Intent intent, Activity caller, int requestCode)
+        static void Launch(Intent intent, Activity caller, int requestCode, bool create)
         {
             var mode = intent.Component.GetCustomAttribute<ActivityAttribute>()?.LaunchMode ?? LaunchMode.Multiple;
             var flags = intent.Flags;
             if (flags.HasFlag(ActivityFlags.ClearTask) && flags.HasFlag(ActivityFlags.NewTask))
             {
                 var old = _stack.ToList();
-                Push(intent, caller, requestCode);
+                Push(intent, caller, requestCode, create);
                 foreach (var a in old) Close(a);
                 return;
             }
@@ -157,19 +158,19 @@ namespace Android.App
                 || flags.HasFlag(ActivityFlags.ClearTop) || (mode == LaunchMode.SingleTop && existing == Top));
             if (!reuse)
             {
-                Push(intent, caller, requestCode);
+                Push(intent, caller, requestCode, create);
                 return;
             }
             var above = _stack.Skip(_stack.IndexOf(existing) + 1).ToList();
             foreach (var a in above) { a.Pause(); }
             existing.Intent = intent;
             existing.NewIntent(intent);
-            if (above.Count > 0) existing.Resume();
+            if (above.Count > 0 && create) existing.Resume();
             foreach (var a in above) Close(a);
             Device.Ui.Enqueue(Layout);
         }
 
-        static void Push(Intent intent, Activity caller, int requestCode)
+        static void Push(Intent intent, Activity caller, int requestCode, bool create)
         {
             var previous = Top;
             var activity = (Activity)Activator.CreateInstance(intent.Component);
@@ -178,8 +179,8 @@ namespace Android.App
             activity.RequestCode = requestCode;
             previous?.Pause();
             _stack.Add(activity);
-            activity.Create();
-            if (!activity.IsFinishing) activity.Resume();
+            if (create) activity.Create();
+            if (create && !activity.IsFinishing) activity.Resume();
             if (previous != null && !previous.IsFinishing) previous.Stop();
             Device.Ui.Enqueue(Layout);
         }
@@ -199,6 +200,7 @@ namespace Android.App
             if (activity.Caller != null && _stack.Contains(activity.Caller))
                 activity.Caller.ActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             var top = _stack.LastOrDefault();
+            if (wasTop && top != null && !top.Created) top.Create();
             if (wasTop && top != null && !top.IsFinishing) top.Resume();
             activity.Destroy();
             Device.Ui.Enqueue(Layout);
@@ -368,7 +370,8 @@ namespace Android.App
         public static PendingIntent GetActivities(Context context, int requestCode, Intent[] intents, PendingIntentFlags flags) => new PendingIntent(intents);
         public void Send()
         {
-            foreach (var intent in _intents) ActivityManager.Start(intent, null, -1);
+            // Only the top activity is created now; each one below it when the user comes back to it.
+            for (int i = 0; i < _intents.Length; i++) ActivityManager.Start(_intents[i], null, -1, i == _intents.Length - 1);
         }
     }
 

@@ -100,7 +100,8 @@ namespace GaldaLin.TouchApp.Device
                     default: return "unknown command: " + words[0];
                 }
             }
-            catch (Exception x) when (x is ArgumentException || x is IndexOutOfRangeException || x is FormatException || x is InvalidOperationException)
+            catch (Exception x) when (x is ArgumentException || x is IndexOutOfRangeException || x is FormatException || x is InvalidOperationException
+                                       || x is Android.Content.Res.Resources.NotFoundException)
             {
                 return "error: " + x.Message;
             }
@@ -117,9 +118,10 @@ namespace GaldaLin.TouchApp.Device
 
         void AnswerDialog(bool yes)
         {
+            if (Android.Host.Device.Dialog == null) throw new InvalidOperationException("no dialog is open");
             Android.Host.Device.Ui.Run(() =>
             {
-                var dialog = Android.Host.Device.Dialog ?? throw new InvalidOperationException("no dialog is open");
+                var dialog = Android.Host.Device.Dialog;
                 if (dialog.Progress == null) Android.Host.Device.Dialog = null;
                 (yes ? dialog.Positive : dialog.Negative)?.Invoke();
             });

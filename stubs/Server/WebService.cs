@@ -32,7 +32,8 @@ namespace GaldaLin.TouchApp.Server
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
-            var data = Path.GetFullPath(builder.Configuration["data"] ?? Path.Combine(AppContext.BaseDirectory, "data"));
+            var data = Path.GetFullPath(builder.Configuration["data"]
+                ?? typeof(WebService).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false).Cast<System.Reflection.AssemblyMetadataAttribute>().First(m => m.Key == "DataFolder").Value);
             var app = builder.Build();
 
             foreach (var dir in Directory.GetDirectories(data))

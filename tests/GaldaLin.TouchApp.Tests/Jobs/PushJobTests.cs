@@ -41,15 +41,18 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             using var server = new Server();
             var phone = Normal(server);
 
-            phone.Do("push msg=Fresh rye bread is back on Friday mornings, come early to get a loaf title=News id=5");
+            phone.Do("push msg=Fresh rye bread is back on Friday mornings, come early to get a loaf title=News id=24");
 
             Assert.Contains("notification 1: News | Fresh rye bread is back on Friday mornings, come early to get a loaf"
                 + " | Fresh rye bread is back on Friday / mornings, come early to get a loaf", phone.Screen);
             phone.Do("notification 1");
             Assert.StartsWith("== PushLogDetailsActivity   [stack: MainActivity > PushLogListActivity > PushLogDetailsActivity]", phone.Screen);
-            Assert.Contains("[txtTitle] TextView \"News 5\"", phone.Screen);
+            Assert.Contains("[txtTitle] TextView \"News 24\"", phone.Screen);
 
-            phone.Do("back");
+            // The list below the details is created only now, so it comes up without the deleted log.
+            Assert.StartsWith("== PushLogListActivity", phone.Do("tap imgDelete"));
+            Assert.DoesNotContain("\"News 24\"", phone.Screen);
+            Assert.Contains("\"News 23\"", phone.Screen);
             phone.Do("back");
             phone.Do($"push msg=Hi url={server.Url}/apps/42/about.html");
             Assert.Contains("notification 1: New notification | Hi", phone.Screen);
