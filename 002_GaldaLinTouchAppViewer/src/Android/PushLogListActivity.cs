@@ -28,10 +28,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
         /// Page size for both the first load and each endless-scroll fetch.
         /// </summary>
         int maxGet = 10;
-        /// <summary>
-        /// Added to the skip count when loading more; set to 1 after a refresh from details.
-        /// </summary>
-        int startInc = 0;
 
         /// <summary>
         /// Called when the activity is created.
@@ -158,7 +154,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 lstView.RemoveAllViewsInLayout();
 
                 adapter.RefreshLogs(currentList);
-                startInc = 1;
 
 				// A url in the result is passed up to MainActivity and this list closes as well.
 				var url = data.GetStringExtra("url");
@@ -196,13 +191,13 @@ namespace GaldaLin.TouchApp.Viewer.Android
         }
 
         /// <summary>
-        /// Skips e.Page pages of maxGet entries, plus startInc, from the newest logs and appends up to
-        /// maxGet more; an empty fetch changes nothing.
+        /// Skips e.Page pages of maxGet entries from the newest logs and appends up to maxGet more; an
+        /// empty fetch changes nothing.
         /// </summary>
         public void onLoadMore(Object sender, EndlessListEvent e)
         {
             var results = AppCore.PushLogDB.GetLatestDecending()
-                                           .Skip(e.Page * maxGet + startInc)
+                                           .Skip(e.Page * maxGet)
                                            .Take(maxGet).ToList();
 
             if(results.Count == 0){return;}

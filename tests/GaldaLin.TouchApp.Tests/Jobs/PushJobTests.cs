@@ -88,12 +88,15 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.Contains("[title] TextView \"News 25\"", phone.Screen.Split('\n')[4]);
             Assert.Contains("background #005151", phone.Screen);
 
-            for (int i = 0; i < 5 && Rows(phone.Screen) < 25; i++) phone.Do("scroll lstPushLogs");
-            var titles = phone.Screen.Split('\n').Where(l => l.Contains("[title]")).ToList();
-            Assert.Equal(25, titles.Count);
-            Assert.Equal(25, titles.Distinct().Count());
-
+            // A delete from details reloads the first page; the next pages go on right after its last row.
             Assert.Contains("[txtTitle] TextView \"News 24\"", phone.Do("item lstPushLogs 1"));
+            phone.Do("tap imgDelete");
+            for (int i = 0; i < 5 && Rows(phone.Screen) < 24; i++) phone.Do("scroll lstPushLogs");
+            var titles = phone.Screen.Split('\n').Where(l => l.Contains("[title]")).ToList();
+            Assert.Equal(24, titles.Count);
+            Assert.Equal(24, titles.Distinct().Count());
+            Assert.Contains("\"News 15\"", titles[9]);
+            Assert.Contains("\"News 14\"", titles[10]);
         }
 
         [Fact]
