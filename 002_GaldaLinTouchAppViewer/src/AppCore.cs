@@ -352,6 +352,13 @@ namespace GaldaLin.TouchApp.Viewer
             {
                 info.GProjectNumber = view.Properties.AndroidProperties.GoogleProjectNumber;
             }
+            if (view.Properties != null && view.Properties.BaseProperties != null)
+            {
+                info.EnableZoom = view.Properties.BaseProperties.EnableZoom;
+                info.EnableZoomUI = view.Properties.BaseProperties.EnableZoomUI;
+                info.UserAgent = view.Properties.BaseProperties.UserAgent;
+                info.Orientation = view.Properties.BaseProperties.Orientation;
+            }
             var splash = Path.Combine(DataPath, SPLASH_FILENAME);
             if (File.Exists(splash))
             {

@@ -42,6 +42,7 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             var info = XDocument.Load(phone.PathOf("app_data/appinfo.xml")).Root;
             Assert.Equal("42", (string)info.Attribute("id"));
             Assert.Equal("Preview", (string)info.Element("Build"));
+            Assert.Equal("portrait", (string)info.Element("Orientation"));
             Assert.True(File.Exists(phone.PathOf("app_data/splash.png")));
             var stored = XDocument.Load(phone.PathOf("app_cache/assets.xml")).Root.Elements("fileData").Select(f => (string)f.Attribute("path")).ToList();
             Assert.Contains("42/index.html", stored);
