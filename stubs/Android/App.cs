@@ -85,9 +85,14 @@ namespace Android.App
         public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         bool _started, _resumed;
-        internal void Create() { Created = true; OnCreate(null); }
         internal void Start() { if (_started) return; _started = true; OnStart(); }
-        internal void Resume() { if (_resumed) return; Start(); _resumed = true; OnResume(); }
+        /// <summary>An activity still waiting in the back stack is created first; one that finishes in OnCreate is not started.</summary>
+        internal void Resume()
+        {
+            if (_resumed) return;
+            if (!Created) { Created = true; OnCreate(null); if (IsFinishing) return; }
+            Start(); _resumed = true; OnResume();
+        }
         internal void Pause() { if (!_resumed) return; _resumed = false; OnPause(); }
         internal void Stop() { Pause(); if (!_started) return; _started = false; OnStop(); }
         internal void Destroy() { if (Destroyed) return; Stop(); Destroyed = true; if (Created) OnDestroy(); }
@@ -164,7 +169,7 @@ namespace Android.App
             var above = _stack.Skip(_stack.IndexOf(existing) + 1).ToList();
             foreach (var a in above) { a.Pause(); }
             existing.Intent = intent;
-            existing.NewIntent(intent);
+            if (existing.Created) existing.NewIntent(intent);
             if (above.Count > 0 && create) existing.Resume();
             foreach (var a in above) Close(a);
             Device.Ui.Enqueue(Layout);
@@ -179,8 +184,7 @@ namespace Android.App
             activity.RequestCode = requestCode;
             previous?.Pause();
             _stack.Add(activity);
-            if (create) activity.Create();
-            if (create && !activity.IsFinishing) activity.Resume();
+            if (create) activity.Resume();
             if (previous != null && !previous.IsFinishing) previous.Stop();
             Device.Ui.Enqueue(Layout);
         }
@@ -200,7 +204,6 @@ namespace Android.App
             if (activity.Caller != null && _stack.Contains(activity.Caller))
                 activity.Caller.ActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
             var top = _stack.LastOrDefault();
-            if (wasTop && top != null && !top.Created) top.Create();
             if (wasTop && top != null && !top.IsFinishing) top.Resume();
             activity.Destroy();
             Device.Ui.Enqueue(Layout);

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -33,7 +34,7 @@ namespace GaldaLin.TouchApp.Server
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var data = Path.GetFullPath(builder.Configuration["data"]
-                ?? typeof(WebService).Assembly.GetCustomAttributes(typeof(System.Reflection.AssemblyMetadataAttribute), false).Cast<System.Reflection.AssemblyMetadataAttribute>().First(m => m.Key == "DataFolder").Value);
+                ?? typeof(WebService).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(m => m.Key == "DataFolder").Value);
             var app = builder.Build();
 
             foreach (var dir in Directory.GetDirectories(data))
