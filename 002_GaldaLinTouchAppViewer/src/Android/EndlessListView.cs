@@ -54,14 +54,13 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 		public void OnScroll(global::Android.Widget.AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
 		{
-			// If the total item count is zero and the previous isn't, assume the
+			// If the total item count is below the previous one, assume the
 			// list is invalidated and should be reset back to initial state
 			if (totalItemCount < this.previousTotalItemCount)
 			{
 				this.currentPage = this.startingPageIndex;
-				this.previousTotalItemCount = totalItemCount;
-				if (totalItemCount == 0)
-				{ this.loading = true; }
+				this.previousTotalItemCount = 0;
+				this.loading = true;
 			}
 			// If it’s still loading, we check to see if the dataset count has
 			// changed, if so we conclude it has finished loading and update the current page

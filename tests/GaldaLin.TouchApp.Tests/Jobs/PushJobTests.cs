@@ -89,14 +89,15 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.Contains("background #005151", phone.Screen);
 
             // A delete from details reloads the first page; the next pages go on right after its last row.
-            Assert.Contains("[txtTitle] TextView \"News 24\"", phone.Do("item lstPushLogs 1"));
+            for (int i = 0; i < 3 && Rows(phone.Screen) < 20; i++) phone.Do("scroll lstPushLogs");
+            Assert.Contains("[txtTitle] TextView \"News 10\"", phone.Do("item lstPushLogs 15"));
             phone.Do("tap imgDelete");
             for (int i = 0; i < 5 && Rows(phone.Screen) < 24; i++) phone.Do("scroll lstPushLogs");
             var titles = phone.Screen.Split('\n').Where(l => l.Contains("[title]")).ToList();
             Assert.Equal(24, titles.Count);
             Assert.Equal(24, titles.Distinct().Count());
-            Assert.Contains("\"News 15\"", titles[9]);
-            Assert.Contains("\"News 14\"", titles[10]);
+            Assert.Contains("\"News 15\"", titles[10]);
+            Assert.Contains("\"News 14\"", titles[11]);
         }
 
         [Fact]
