@@ -332,6 +332,7 @@ namespace Android.Widget
         {
             RemoveAllViews();
             for (int i = 0; i < (_adapter?.Count ?? 0); i++) AddView(_adapter.GetView(i, null, this));
+            _first = Math.Min(_first, Math.Max(0, (_adapter?.Count ?? 0) - Visible));
             _scroll?.OnScroll(this, _first, Visible, _adapter?.Count ?? 0);
         }
 
