@@ -326,31 +326,33 @@ namespace Android.Widget
             }
         }
 
-        int Visible => Math.Min(VisibleRows, _adapter?.Count ?? 0);
+        int Count => _adapter?.Count ?? 0;
+        int Visible => Math.Min(VisibleRows, Count);
+        int LastFirst => Math.Max(0, Count - Visible);
 
         void Rebuild(object sender, EventArgs e)
         {
             RemoveAllViews();
-            for (int i = 0; i < (_adapter?.Count ?? 0); i++) AddView(_adapter.GetView(i, null, this));
-            _first = Math.Min(_first, Math.Max(0, (_adapter?.Count ?? 0) - Visible));
-            _scroll?.OnScroll(this, _first, Visible, _adapter?.Count ?? 0);
+            for (int i = 0; i < Count; i++) AddView(_adapter.GetView(i, null, this));
+            _first = Math.Min(_first, LastFirst);
+            _scroll?.OnScroll(this, _first, Visible, Count);
         }
 
         public void SetOnScrollListener(IOnScrollListener listener)
         {
             _scroll = listener;
-            _scroll?.OnScroll(this, _first, Visible, _adapter?.Count ?? 0);
+            _scroll?.OnScroll(this, _first, Visible, Count);
         }
 
         /// <summary>A user's swipe to the end of the list.</summary>
         public void ScrollToEnd()
         {
             _scroll?.OnScrollStateChanged(this, ScrollState.TouchScroll);
-            var total = _adapter?.Count ?? 0;
-            for (int first = _first; first <= Math.Max(0, total - Visible); first++)
+            var last = LastFirst;
+            for (int first = _first; first <= last; first++)
             {
                 _first = first;
-                _scroll?.OnScroll(this, _first, Visible, _adapter?.Count ?? 0);
+                _scroll?.OnScroll(this, _first, Visible, Count);
             }
             _scroll?.OnScrollStateChanged(this, ScrollState.Idle);
         }
