@@ -416,6 +416,21 @@ namespace GaldaLin.TouchApp
          HasFeedback = false;
          EnableTenantIonic = true;
          ExternalLinkOpenType = true;
+         DisplayCustomTenantIcon = true;
+         FavoritesTitle = "Favorites";
+         FavoritesLabel = "Favorites";
+         CategoryPushLabel = "Notification Categories";
+         WebVersion = "0";
+         PushCategoryInfoLabel = "Choose which categories you would like to receive notifications about.";
+         ContactPopupText = "Texting is available only for contacts that contain iPhone or Mobile phone numbers. Any contacts that do not contain a phone number will be non-selectable.";
+         IsLive = true;
+         EnableRate = true;
+         AndroidStoreUrl = "";
+         AppleStoreUrl = "";
+         SupportEmail = "";
+         PhoneNumber = "";
+         Name = "";
+         SendRegisterEmail = true;
       }
 
       /// <summary>

@@ -363,6 +363,9 @@ namespace GaldaLin.TouchApp
             if (String.IsNullOrWhiteSpace(headerVal)) return;
 
             var cacheInfos = CacheControlRegex.Matches(headerVal);
+            // no-store, or no-cache without a field list, forbids caching whatever other directive
+            // follows it in the header.
+            var forbidsCaching = false;
             foreach (System.Text.RegularExpressions.Match ci in cacheInfos)
             {
                 if (ci.Success == false) continue;
@@ -371,11 +374,11 @@ namespace GaldaLin.TouchApp
                     case "no-cache":
                         // No groups?  No-cache else not
                         if (!ci.Groups["value"].Success)
-                            IsCacheable = false;
+                            forbidsCaching = true;
                         break;
                     case "no-store":
                         // no caching
-                        IsCacheable = false;
+                        forbidsCaching = true;
                         break;
                     case "must-revalidate":
                         // server should be asked to revalidate
@@ -409,6 +412,7 @@ namespace GaldaLin.TouchApp
                     default: break;
                 }
             }
+            if (forbidsCaching) IsCacheable = false;
         }
 
         protected virtual void SetFreshnessTime()
@@ -427,7 +431,7 @@ namespace GaldaLin.TouchApp
             //   from arrival time, otherwise, first check for an expire time
             // as expire or Cache-Control take precedence over calculated
             // based on lastModified
-            if (ExpireDate.HasValue && DateHeader.HasValue)
+            if (ExpireDate.HasValue)
             {
                 // if rediculous expire date, used in responses to tell client to
                 // not cache content
@@ -439,7 +443,8 @@ namespace GaldaLin.TouchApp
                 {
                     // For example, Expires 3600 seconds after Date gives a lifetime of 3600. An
                     // Expires earlier than Date gives a negative lifetime, which is never fresh.
-                    FreshnessTime = (ExpireDate.Value - DateHeader.Value).TotalSeconds;
+                    // Without a Date header the lifetime counts from receipt.
+                    FreshnessTime = (ExpireDate.Value - (DateHeader ?? DateReceived)).TotalSeconds;
                 }
                 return;
             }

@@ -147,7 +147,7 @@ namespace GaldaLin.TouchApp
         /// </summary>
         /// <param name="fData">The existing FileData to copy.</param>
         public FileData(IFileData fData) :
-            this(fData.Path, fData.Headers, fData.ResponseUri, fData.DateRetrieved)
+            this(fData.Path, fData.Headers, fData.ResponseUri, fData.DateRetrieved, fData.AlwaysUpdate)
         { }
 
         public void ClearCacheInfo()
@@ -244,12 +244,12 @@ namespace GaldaLin.TouchApp
 
         public override int GetHashCode()
         {
-            // Headers contributes its reference hash here. Copied FileData with equal contents may
-            // therefore hash differently.
+            // Headers contributes only its count, so FileData with equal header contents hash
+            // alike, as Equals compares the contents.
             return 0xF21 ^ Path.GetHashCode()
                           ^ ResponseUri.GetHashCode().RotateBitsLeft(2)
                           ^ DateRetrieved.GetHashCode().RotateBitsLeft(4)
-                          ^ Headers.GetHashCode().RotateBitsLeft(6);
+                          ^ Headers.Count.RotateBitsLeft(6);
         }
 
         public override bool Equals(object obj)
@@ -269,7 +269,8 @@ namespace GaldaLin.TouchApp
                 return true;
 
             return (Path == other.Path && ResponseUri == other.ResponseUri &&
-                    DateRetrieved == other.DateRetrieved && Equals(Headers, other.Headers));
+                    DateRetrieved == other.DateRetrieved && Headers.Count == other.Headers.Count &&
+                    Headers.All(h => other.Headers.TryGetValue(h.Key, out var v) && v == h.Value));
         }
 
         public override string ToString()

@@ -362,8 +362,8 @@ namespace GaldaLin.TouchApp
         }
 
         /// <summary>
-        /// Completes when every input succeeds, or faults as soon as any input faults, without
-        /// waiting for the rest.
+        /// Completes when every input succeeds, or faults (or is cancelled) as soon as any input
+        /// faults (or is cancelled), without waiting for the rest.
         /// </summary>
         public static Task WhenAllOrFirstException (IEnumerable<Task> tasks)
         {
@@ -395,14 +395,18 @@ namespace GaldaLin.TouchApp
 
                 if (completed.IsFaulted)
                     tcs.TrySetException (completed.Exception.InnerExceptions);
+                if (completed.IsCanceled)
+                    tcs.TrySetCanceled ();
                 if (ce.Signal () && (!tcs.Task.IsCompleted))
                     tcs.TrySetResult (true);
             };
 
-            // The continuations take cancelToken, so after cancellation continuations that have
-            // not yet run may never run.
+            // The continuations take no token, so each one runs and sees a cancellation that came
+            // after this call.
             foreach (var inp in inputs)
-                inp.ContinueWith (onCompleted, cancelToken);
+                inp.ContinueWith (onCompleted, CancellationToken.None);
+            if (inputs.Count == 0)
+                tcs.TrySetResult (true);
             
             return tcs.Task;
         }
@@ -437,12 +441,16 @@ namespace GaldaLin.TouchApp
 
                 if (completed.IsFaulted)
                     tcs.TrySetException (completed.Exception.InnerExceptions);
+                if (completed.IsCanceled)
+                    tcs.TrySetCanceled ();
                 if (ce.Signal () && (!tcs.Task.IsCompleted))
                     tcs.TrySetResult (inputs.Select (t => t.Result).ToArray ());
             };
 
             foreach (var inp in inputs)
-                inp.ContinueWith (onCompleted, cancelToken);
+                inp.ContinueWith (onCompleted, CancellationToken.None);
+            if (inputs.Count == 0)
+                tcs.TrySetResult (new T[0]);
 
             return tcs.Task;
         }

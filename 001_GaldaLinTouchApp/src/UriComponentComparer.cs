@@ -88,9 +88,8 @@ namespace GaldaLin.TouchApp
 
         public override int GetHashCode()
         {
-            // Mixes in the base object hash, so two equal comparers from different instances can
-            // hash differently.
-            return base.GetHashCode() ^ 13 * Components.GetHashCode() ^ 17 * Format.GetHashCode();
+            // Mixes in the type, as Equals compares it, so two equal comparers hash alike.
+            return GetType().GetHashCode() ^ 13 * Components.GetHashCode() ^ 17 * Format.GetHashCode();
         }
 
 

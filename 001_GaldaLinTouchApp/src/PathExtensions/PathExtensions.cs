@@ -95,8 +95,9 @@ namespace GaldaLin.TouchApp.PathExtensions
 
 		/// <summary>
 		/// Escapes each segment on its own and rejoins the segments with "/". This way the local
-		/// separator becomes a URL separator and is itself never escaped. Null, empty or whitespace
-		/// input returns an empty string.
+		/// separator becomes a URL separator and is itself never escaped. "#" and "?" are escaped
+		/// too, so they stay part of the file name. Null, empty or whitespace input returns an
+		/// empty string.
 		/// </summary>
 		public static string UrlEscapeFilePath(this string path, char PathSeparator)
 		{
@@ -104,7 +105,7 @@ namespace GaldaLin.TouchApp.PathExtensions
 				return String.Empty;
 			
 			return String.Join("/", path.Split(PathSeparator)
-				.Select(p => { return Uri.EscapeUriString(p); }));
+				.Select(p => { return Uri.EscapeUriString(p).Replace("#", "%23").Replace("?", "%3F"); }));
 		}
 	}
 }

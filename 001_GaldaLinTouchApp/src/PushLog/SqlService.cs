@@ -147,7 +147,10 @@ namespace GaldaLin.TouchApp.PushLog
                 oClient.BaseAddress = new Uri(apiUrl);
 
                 using (var resp = await oClient.GetAsync(GetUrl + appId).ConfigureAwait(false))
+                {
+                    resp.EnsureSuccessStatusCode();
                     result = await resp.Content.ReadAsStringAsync().ConfigureAwait(false);
+                }
             }
 
             var post = JsonConvert.DeserializeObject<APIPostLog>(result);

@@ -1,5 +1,7 @@
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Xml;
 using GaldaLin.TouchApp;
@@ -52,6 +54,9 @@ namespace GaldaLin.TouchApp.Tests.Library
             Assert.True(info.MobileView);
             Assert.True(info.CanPreview);
             Assert.Equal("Tenant", info.MultiTenantTitle);
+            foreach (var member in typeof(AppInfo).GetProperties())
+                if (member.GetCustomAttribute<DefaultValueAttribute>() is DefaultValueAttribute byDefault && member.PropertyType != typeof(int))
+                    Assert.True(Equals(byDefault.Value, member.GetValue(info)), member.Name);
         }
 
         [Fact]

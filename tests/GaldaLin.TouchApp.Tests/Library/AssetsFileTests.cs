@@ -29,6 +29,8 @@ namespace GaldaLin.TouchApp.Tests.Library
             Assert.Equal(page, back.StartUri);
             Assert.Equal("h/new/a.dat", back.StartPath);
             var file = back.ResponseFileMap[page];
+            Assert.Equal(assets.ResponseFileMap[page], file);
+            Assert.Equal(assets.ResponseFileMap[page].GetHashCode(), file.GetHashCode());
             Assert.Equal("h/new/a.dat", file.Path);
             Assert.Equal(retrieved, file.DateRetrieved);
             Assert.True(file.AlwaysUpdate);

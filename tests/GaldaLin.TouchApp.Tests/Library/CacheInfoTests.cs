@@ -51,6 +51,8 @@ namespace GaldaLin.TouchApp.Tests.Library
         [Theory]
         [InlineData("Cache-Control", "no-cache", false, false)]
         [InlineData("Cache-Control", "no-store", false, false)]
+        [InlineData("Cache-Control", "no-store, max-age=600", false, false)]
+        [InlineData("Cache-Control", "no-cache, public", false, false)]
         [InlineData("Cache-Control", "private", true, true)]
         [InlineData("Cache-Control", "no-cache=\"Set-Cookie\"", true, false)]
         [InlineData("Pragma", "no-cache", false, false)]

@@ -35,6 +35,13 @@ namespace GaldaLin.TouchApp.Tests.Library
             Assert.Equal(1, calls);
         }
 
+        /// <summary>The task, once it has ended; fails when it is still running after five seconds.</summary>
+        static async Task<T> Ended<T>(T task) where T : Task
+        {
+            Assert.Same(task, await Task.WhenAny(task, Task.Delay(5000)));
+            return task;
+        }
+
         [Fact]
         public async Task WhenAllOrFirstExceptionStopsAtTheFirstFault()
         {
@@ -47,6 +54,20 @@ namespace GaldaLin.TouchApp.Tests.Library
 
             var values = await new[] { Task.Delay(50).ContinueWith(t => 1), Task.FromResult(2) }.WhenAllOrFirstException();
             Assert.Equal(new[] { 1, 2 }, values);
+            Assert.Empty((await Ended(new Task<int>[0].WhenAllOrFirstException())).Result);
+            Assert.True((await Ended(new Task[0].WhenAllOrFirstException())).IsCompletedSuccessfully);
+
+            // A cancelled input, or a token cancelled while inputs run (as a failed download cancels
+            // the batch), ends the whole as cancelled.
+            var canceled = Task.FromCanceled<int>(new CancellationToken(true));
+            Assert.True((await Ended(new[] { canceled, Task.FromResult(2) }.WhenAllOrFirstException())).IsCanceled);
+            Assert.True((await Ended(new Task[] { canceled, Task.CompletedTask }.WhenAllOrFirstException())).IsCanceled);
+            var batch = new CancellationTokenSource();
+            var pending = new TaskCompletionSource<int>();
+            var stopped = new[] { pending.Task }.WhenAllOrFirstException(batch.Token);
+            batch.Cancel();
+            pending.SetResult(1);
+            Assert.True((await Ended(stopped)).IsCanceled);
 
             var source = new CancellationTokenSource();
             var watched = TaskUtil.CancelOnException(new[] { Task.FromException(new TimeoutException()) }, source).ToList();
