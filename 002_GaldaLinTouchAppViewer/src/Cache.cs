@@ -118,6 +118,7 @@ namespace GaldaLin.TouchApp.Viewer
                     }
                     else
                     {
+                        browerResponse.Dispose();
                         cr = null;
                     }
                 }
@@ -196,6 +197,7 @@ namespace GaldaLin.TouchApp.Viewer
                     }
                     else
                     {
+                        browerResponse.Dispose();
                         cr = null;
                     }
                 }
@@ -272,6 +274,7 @@ namespace GaldaLin.TouchApp.Viewer
 		public const string NEW_CACHE_FILE_FOLDER = "new";
 
         static Cache _Instance = null;
+        static readonly object _instanceLock = new object();
         const string CACHE_DIR_NAME = "cache";
 
         public static string CachePath
@@ -679,14 +682,15 @@ namespace GaldaLin.TouchApp.Viewer
         }
 
         /// <summary>
-        /// The lazy creation is not locked. Lookup order is: the saved assets.xml, then a bundled
-        /// asset of that name, then an empty index. A read error is logged and rethrown, and no
-        /// instance is stored.
+        /// The lazy creation is locked, so only one instance is made. Lookup order is: the saved
+        /// assets.xml, then a bundled asset of that name, then an empty index. A read error is
+        /// logged and rethrown, and no instance is stored.
         /// </summary>
         public static Cache Instance
         {
             get
             {
+                lock (_instanceLock)
                 if (_Instance == null)
                 {
                     AssetsFile assets = null;

@@ -205,8 +205,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     DownloadFileLogAsync(f, errorCancelSource.Token)
                     .PassThru(errorCancelSource.Token, progressAction, null, errorCancelSource.Cancel)).ToList();
                 // Each download cancels errorCancelSource when it fails, so the first failure
-                // stops the rest; this await then faults and the cache is left untouched, so the
-                // app never gets a mix of new and old files.
+                // stops the rest; this await then throws (faulted or cancelled) and the cache is
+                // left untouched, so the app never gets a mix of new and old files.
                 downloadedFiles = await downloadTasks.WhenAllOrFirstException(errorCancelSource.Token).ConfigureAwait(false);
             }
 
@@ -307,6 +307,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 }
             }
 
+            if (cancelToken.IsCancellationRequested) res?.Dispose();
             cancelToken.ThrowIfCancellationRequested();
 
             // res is still null only when every attempt failed with a retryable error.
@@ -319,6 +320,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             // this file.
             if (res.StatusCode != HttpStatusCode.OK)
             {
+                res.Dispose();
                 throw new WebException("Non-200 status code from server for: " + url, null, WebExceptionStatus.ReceiveFailure, res);
             }
 

@@ -123,8 +123,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
             btnDemo.Enabled = enable;
             txtEmail.Enabled = enable;
             txtAppId.Enabled = enable;
-            // The progress bar is hidden whether controls are being enabled or disabled.
-            progressBar.Visibility = ViewStates.Invisible;
+            // The progress bar shows while the controls are disabled for a download.
+            progressBar.Visibility = enable ? ViewStates.Invisible : ViewStates.Visible;
         }
 
         private void SavePrefillData()
@@ -178,6 +178,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
             // Controls stay disabled for the whole download so a second tap cannot start a
             // parallel setup.
             var complete = await SetupPreviewer(email, appId);
+            // OnDestroy cleared the views when the screen went away during the download.
+            if (btnPreview == null)
+            {
+                return;
+            }
             SetUIEnabled(true);
 
             // if we successfylly set the preview activity, start the parent activity
@@ -283,6 +288,11 @@ Touch screen to download it again during app startup.";
                                 // return error
                                 throw t.Exception;
                             }
+                            // a failed download cancels the others, so the update may end cancelled
+                            if (t.IsCanceled)
+                            {
+                                throw new OperationCanceledException();
+                            }
                         })
                 );
 
@@ -320,7 +330,7 @@ Touch screen to download it again during app startup.";
 
         /// <summary>
         /// Returns the local splash path. It returns null if the request failed before the path was
-        /// set. Web and IO errors are logged and swallowed, and any other error is rethrown.
+        /// set. Web errors are logged and swallowed; IO and any other errors are logged and rethrown.
         /// </summary>
         private async Task<string> DownloadSpashImage(string splashUrlstr, CancellationToken cancelToken = default(CancellationToken))
         {
@@ -366,7 +376,7 @@ Touch screen to download it again during app startup.";
                     if (ex is IOException)
                     {
                         // if we can't write the file, dont bother trying to continue downloading content
-                        return imgLocPath;
+                        throw;
                     }
                     throw;
                 }

@@ -72,11 +72,12 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				lock (mListeners)
 				{
 					// Dead entries are pruned on every read so the list does not grow with
-					// collected listeners.
+					// collected listeners. The copy is taken inside the lock, and a listener
+					// collected meanwhile is left out.
 					mListeners.RemoveAll(t => !t.IsAlive);
 					return mListeners
-						.Where(w => w.IsAlive)
-						.Select(w => w.Target as IConnectivityListener);
+						.Select(w => w.Target as IConnectivityListener)
+						.Where(l => l != null).ToList();
 				}
 			}
 		}

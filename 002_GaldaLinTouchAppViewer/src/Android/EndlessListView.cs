@@ -101,9 +101,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
 				if (allowLoad)
 				{
 					allowLoad = false;
-					// TotalItems is the count of child views shown on screen, not the total item
-					// count of the adapter.
-					loadMoreEvent(this, new EndlessListEvent { Page = this.currentPage, TotalItems = view.ChildCount});
+					// TotalItems is the item count of the dataset after the last load.
+					loadMoreEvent(this, new EndlessListEvent { Page = this.currentPage, TotalItems = this.previousTotalItemCount});
 				}
 			}
 		}

@@ -233,6 +233,22 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
 			string ticker = bundle.GetString("ticker", msg);
 
+			//pull out the log now
+			if (pushLogId > 0)
+			{
+				try
+				{
+					TraceLog.Debug(TAG, "Fetching notification {0} from the server as a result of the push", pushLogId);
+					await AppCore.PushLogDB.FetchLogAsync(pushLogId).ConfigureAwait(false);
+				}
+				catch (Exception ex)
+				{
+					TraceLog.Error(TAG, "ERROR fetching the notification log from the server - {0} {1}", ex.GetType().Name, ex.Message);
+					// the notification falls back to the push url or the app's start
+					pushLogId = -1;
+				}
+			}
+
 			//attempt to navigate to the log, a failure should fallback to the push url or no url and app default
 			Intent target_intent = null;
 			PendingIntent contentIntent = null;
@@ -297,7 +313,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			StringBuilder sb = new StringBuilder();
 			foreach (string word in words)
 				{
-				if( sb.Length + word.Length > maxCharactersPerLine)
+				if( sb.Length > 0 && sb.Length + word.Length > maxCharactersPerLine)
 				{
 					inboxStyle.AddLine(sb.ToString() );
 					sb.Clear();
@@ -310,21 +326,6 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			builder.SetStyle(inboxStyle);
 			var notification = builder.Build();
 
-
-			//pull out the log now
-			if (pushLogId > 0)
-			{
-				try
-				{
-					TraceLog.Debug(TAG, "Fetching notification {0} from the server as a result of the push", pushLogId);
-					await AppCore.PushLogDB.FetchLogAsync(pushLogId).ConfigureAwait(false);
-				}
-				catch (Exception ex)
-				{
-					TraceLog.Error(TAG, "ERROR fetching the notification log from the server - {0} {1}", ex.GetType().Name, ex.Message);
-					return;
-				}
-			}
 
 			var notificationManager = context.GetSystemService(Context.NotificationService) as NotificationManager;
 			// A fixed ID of 1 means each new push replaces the previous notification.

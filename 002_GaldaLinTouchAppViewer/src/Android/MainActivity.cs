@@ -201,7 +201,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 TraceLog.Error(TAG, "Exception updating AppInfo: {0} - {1}", err.GetType().Name, err.Message);
             }
 
-            if (!mIsOnline && AppCore.CurrentAppInfo.AppType == 1) {
+            if (!mIsOnline && AppCore.CurrentAppInfo?.AppType == 1) {
                 this.showStatusbar(Resource.String.statusbar_offline);
             } else {
                 this.hideStatusbar();
@@ -246,7 +246,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         {
             base.OnStop();
 
-            if(chromeClient.IsCustomViewShowing) {
+            if(chromeClient != null && chromeClient.IsCustomViewShowing) {
                 chromeClient.OnHideCustomView();
             }
         }
@@ -286,7 +286,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
         public override void OnBackPressed()
         {
-            if(chromeClient.IsCustomViewShowing) {
+            if(chromeClient != null && chromeClient.IsCustomViewShowing) {
                 chromeClient.OnHideCustomView();
             } else if(htmlView.CanGoBack()) {
                 htmlView.GoBack();
@@ -384,7 +384,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 }
             }
 
-            if(!mIsFooterLoaded)
+            // footerView is null when the screen was destroyed during the refresh
+            if(!mIsFooterLoaded || footerView == null)
                 return;
             var count = pushLog.GetNewLogs().Count();
             if((int)global::Android.OS.Build.VERSION.SdkInt < 19) {

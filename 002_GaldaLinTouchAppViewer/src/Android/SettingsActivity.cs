@@ -155,9 +155,9 @@ namespace GaldaLin.TouchApp.Viewer.Android
         }
 
         /// <summary>
-        /// Runs on the UI thread via the dialog's Yes handler. Any exception from the awaited calls
-        /// escapes this async void method rather than being observed by a caller, and the dialog is
-        /// then left showing.
+        /// Runs on the UI thread via the dialog's Yes handler. A cancelled or failed update is logged
+        /// here, as no caller observes this async void method, and the dialog is dismissed either
+        /// way.
         /// </summary>
         private async void UpdateCache(Task<List<CacheUpdateRequest>> updateRequests)
         {
@@ -169,29 +169,36 @@ namespace GaldaLin.TouchApp.Viewer.Android
             EventHandler cancelHandler = (o, e) => cts.Cancel();
             dialog.CancelEvent += cancelHandler;
 
-            // The request list was started on a worker thread when the question was asked, so it
-            // may still be building while the user reads the dialog. This await waits for it
-            // without blocking the UI.
-            var requests = await updateRequests;
-
-            var progress = new Progress<ProgressStatus>(s =>
+            try
             {
-                if (dialog != null)
+                // The request list was started on a worker thread when the question was asked, so it
+                // may still be building while the user reads the dialog. This await waits for it
+                // without blocking the UI.
+                var requests = await updateRequests;
+
+                var progress = new Progress<ProgressStatus>(s =>
                 {
-                    dialog.Progress = s.Current;
-                }
-            });
+                    if (dialog != null)
+                    {
+                        dialog.Progress = s.Current;
+                    }
+                });
 
-            await Cache.Instance.ExecuteUpdates(requests, cts.Token, progress);
-
-            // A second pass picks up anything still needed after the first update. That pass is
-            // limited to GetNeededCacheUpdates(true), even when the first pass was the full app
-            // update.
-            requests = await Task.Run(() => Cache.Instance.GetNeededCacheUpdates(true).ToList());
-
-            if (requests.Count > 0)
-            {
                 await Cache.Instance.ExecuteUpdates(requests, cts.Token, progress);
+
+                // A second pass picks up anything still needed after the first update. That pass is
+                // limited to GetNeededCacheUpdates(true), even when the first pass was the full app
+                // update.
+                requests = await Task.Run(() => Cache.Instance.GetNeededCacheUpdates(true).ToList());
+
+                if (requests.Count > 0)
+                {
+                    await Cache.Instance.ExecuteUpdates(requests, cts.Token, progress);
+                }
+            }
+            catch (Exception ex)
+            {
+                TraceLog.Warn(TAG, "Cache update did not complete: {0} - {1}", ex.GetType().Name, ex.Message);
             }
 
             dialog.CancelEvent -= cancelHandler;

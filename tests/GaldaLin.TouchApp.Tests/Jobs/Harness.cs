@@ -144,6 +144,16 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             return Do("screen");
         }
 
+        /// <summary>The last exception that reached the UI thread's loop (on a device, a crash), or null.</summary>
+        public object UiError => ((dynamic)Device("Ui")).LastError;
+
+        /// <summary>Runs the work on the UI thread, as one message, without waiting for the device to settle.</summary>
+        public void OnUiThread(Action work)
+        {
+            var ui = Device("Ui");
+            ui.GetType().GetMethod("Run").Invoke(ui, new object[] { work });
+        }
+
         /// <summary>Waits for what a background task of the app leaves behind.</summary>
         public static void Eventually(Func<bool> condition, int ms = 10000)
         {

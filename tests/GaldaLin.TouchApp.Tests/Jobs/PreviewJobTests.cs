@@ -72,9 +72,21 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.False(File.Exists(phone.PathOf("app_data/appinfo.xml")));
             Assert.False(File.Exists(phone.PathOf("app_cache/assets.xml")));
 
+            // A file of the list that the server cannot serve fails the cache update.
+            File.WriteAllText(Path.Combine(server.Data, "42/www/faq#1.html"), "<html><body>FAQ</body></html>");
+            Preview(phone);
+            Assert.StartsWith("== ChoosePreviewActivity", phone.Screen);
+            Assert.DoesNotContain("(disabled)", phone.Screen);
+
             server.Stop();
             Preview(phone);
             Assert.Contains("No connectivity.  Please connect to the internet and try again.", phone.Screen);
+
+            // The user leaves while the setup waits for the server.
+            var button = phone.View("BtnPreview");
+            phone.OnUiThread(() => { button.PerformClick(); ((dynamic)phone.Device("Top")).OnBackPressed(); });
+            phone.Do("screen");
+            Assert.Null(phone.UiError);
         }
 
         [Fact]

@@ -57,6 +57,9 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             phone.Do($"push msg=Hi url={server.Url}/apps/42/about.html");
             Assert.Contains("notification 1: New notification | Hi", phone.Screen);
             Assert.Contains("\"About us\"", phone.Do("notification 1"));
+            // A log that the server does not have opens the app instead.
+            Assert.Contains("notification 1: Gone | Lost", phone.Do("push msg=Lost title=Gone id=99"));
+            Assert.StartsWith("== MainActivity   [stack: MainActivity]", phone.Do("notification 1"));
             phone.Do($"push msg=Out url={server.Url}/apps/42/news.html exturl=true");
             Assert.Contains($"sent to another app: android.intent.action.VIEW {server.Url}/apps/42/news.html", phone.Do("notification 1"));
         }
@@ -67,7 +70,6 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             using var server = new Server();
             var phone = Normal(server);
 
-            Assert.DoesNotContain("notification", phone.Do("push msg=Lost title=Gone id=99"));
             Assert.DoesNotContain("notification", phone.Do("push geo={\"m\":\"Near\",\"r\":10,\"lt\":52.05,\"ln\":4.0}"));
             phone.Do("location 52.0 4.0");
             Assert.DoesNotContain("notification", phone.Do("push geo={\"m\":\"Far\",\"r\":1,\"lt\":52.05,\"ln\":4.0}"));

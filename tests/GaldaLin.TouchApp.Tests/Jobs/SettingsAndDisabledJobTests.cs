@@ -40,6 +40,11 @@ namespace GaldaLin.TouchApp.Tests.Jobs
 
             Assert.Contains("dialog: Update App now? [yes/no]", phone.Do("tap se_btnCacheUpdateAll"));
             phone.Do("dialog no");
+            // The user cancels the update's progress dialog at once.
+            phone.Do("tap se_btnCacheUpdate");
+            phone.OnUiThread(() => { ((dynamic)phone.Device("Dialog")).Positive(); ((dynamic)phone.Device("Dialog")).Negative(); });
+            Assert.DoesNotContain("dialog:", phone.Do("screen"));
+            Assert.Null(phone.UiError);
             Assert.Contains("dialog: Clear Cache now? [yes/no]", phone.Do("tap se_btnClearCache"));
             Assert.Contains("[se_txtCacheSize] TextView \"0KB\"", phone.Do("dialog yes"));
             Assert.Empty(Directory.GetFileSystemEntries(phone.PathOf("app_cache")));
@@ -125,6 +130,12 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             Assert.Contains($"[webView] WebView {server.Url}/apps/43/disabled.html \"Old Shop is closed\"", phone.Screen);
             phone.Do("net off");
             Assert.False((bool)phone.View("webView").NetworkAvailable);
+
+            // An app turned off on the server leaves for the disabled screen at its start.
+            Edit(server, "42/app.xml", "<DisabledUri>", "<IsActive>false</IsActive><DisabledUri>");
+            var off = new Phone(server, server.NormalAppInfo(42));
+            Assert.StartsWith("== DisabledAppActivity   [stack: DisabledAppActivity]", off.Screen);
+            Assert.Null(off.UiError);
 
             Edit(server, "43/app.xml", "<IsActive>false</IsActive>", "<IsActive>true</IsActive>");
             var again = new Phone(server, server.NormalAppInfo(43), phone.Data);
