@@ -138,8 +138,7 @@ namespace GaldaLin.TouchApp.Tests.Jobs
             foreach (var (time, action, y) in moves)
             {
                 var e = motion.GetMethod("Obtain").Invoke(null, new object[] { time, Enum.ToObject(actions, action), 300f, y });
-                var ui = Device("Ui");
-                ui.GetType().GetMethod("Run").Invoke(ui, new object[] { (Action)(() => view.DispatchTouch((dynamic)e)) });
+                OnUiThread(() => view.DispatchTouch((dynamic)e));
             }
             return Do("screen");
         }
