@@ -373,11 +373,8 @@ Touch screen to download it again during app startup.";
                 else
                 {
                     TraceLog.Error(TAG, "Error downloading/writing splash img - {0} {1}", ex.GetType().Name, ex.Message);
-                    if (ex is IOException)
-                    {
-                        // if we can't write the file, dont bother trying to continue downloading content
-                        throw;
-                    }
+                    // if we can't write the file (an IOException), dont bother trying to continue
+                    // downloading content: every error but a web error stops the setup
                     throw;
                 }
             }
