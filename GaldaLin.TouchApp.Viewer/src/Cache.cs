@@ -106,19 +106,19 @@ namespace GaldaLin.TouchApp.Viewer
             }
             catch (WebException we)
             {
-                var browerResponse = we.Response as HttpWebResponse;
-                if (browerResponse != null)
+                var errorResponse = we.Response as HttpWebResponse;
+                if (errorResponse != null)
                 {
-                    var status = (int)browerResponse.StatusCode;
+                    var status = (int)errorResponse.StatusCode;
                     // Only 304 and the 400-499 range are treated as answers about the resource;
                     // the rest are dropped as if no response arrived.
-                    if (browerResponse.StatusCode == HttpStatusCode.NotModified || (status > 399 && status < 500))
+                    if (errorResponse.StatusCode == HttpStatusCode.NotModified || (status > 399 && status < 500))
                     {
-                        cr = new CacheResponse(req.RequestUri, browerResponse);
+                        cr = new CacheResponse(req.RequestUri, errorResponse);
                     }
                     else
                     {
-                        browerResponse.Dispose();
+                        errorResponse.Dispose();
                         cr = null;
                     }
                 }
@@ -187,17 +187,17 @@ namespace GaldaLin.TouchApp.Viewer
             }
             catch (WebException we)
             {
-                var browerResponse = we.Response as HttpWebResponse;
-                if (browerResponse != null)
+                var errorResponse = we.Response as HttpWebResponse;
+                if (errorResponse != null)
                 {
-                    var status = (int)browerResponse.StatusCode;
-                    if (browerResponse.StatusCode == HttpStatusCode.NotModified || (status > 399 && status < 500))
+                    var status = (int)errorResponse.StatusCode;
+                    if (errorResponse.StatusCode == HttpStatusCode.NotModified || (status > 399 && status < 500))
                     {
-                        cr = new CacheResponse(RequestUri, browerResponse);
+                        cr = new CacheResponse(RequestUri, errorResponse);
                     }
                     else
                     {
-                        browerResponse.Dispose();
+                        errorResponse.Dispose();
                         cr = null;
                     }
                 }
@@ -707,8 +707,8 @@ namespace GaldaLin.TouchApp.Viewer
 	                    {
                             var appContext = global::Android.App.Application.Context;
 							var assetsList = appContext.Assets.List(string.Empty);
-							var yes = assetsList.Any(f => f.Contains("assets.xml"));
-							if (yes) {
+							var isBundled = assetsList.Any(f => f.Contains("assets.xml"));
+							if (isBundled) {
 								using (var file = appContext.Assets.Open("assets.xml")) 
 								{
 									assets = AssetsFile.FromStream(file);
@@ -744,8 +744,8 @@ namespace GaldaLin.TouchApp.Viewer
             var assetsList = appContext.Assets.List(string.Empty);
             // The bundled asset is matched by substring against the top-level asset names. A null
             // return means the path was found in neither place.
-            var yes = assetsList.Any(f => f.Contains(path));
-            if (yes) {
+            var isBundled = assetsList.Any(f => f.Contains(path));
+            if (isBundled) {
                 return appContext.Assets.Open(path);
             }
             return null;

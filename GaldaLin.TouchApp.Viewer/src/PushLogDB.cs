@@ -101,7 +101,7 @@ namespace GaldaLin.TouchApp.Viewer
         /// <summary>
         /// Logs not deleted, newest first.
         /// </summary>
-        public IEnumerable<Logs> GetLatestDecending()
+        public IEnumerable<Logs> GetLatestDescending()
         {
             return _db.Table<Logs>().Where(l => l.IsDeleted == false).OrderByDescending(l => l.DateSent).ThenByDescending(l => l.Id);
         }

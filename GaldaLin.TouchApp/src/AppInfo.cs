@@ -643,7 +643,7 @@ namespace GaldaLin.TouchApp
       private const string DATE_CREATED_NODE = "dateCreated";
       private const string DATE_RETRIEVED_NODE = "dateRetrieved";
       private const string SPECIALRESPONSE_NODE = "specialResponse";
-      private const string ALWAY_UPDATE = "alwaysUpdate";
+      private const string ALWAYS_UPDATE = "alwaysUpdate";
       private const string SERVER_ASSETS = "serverAssets";
 
       /// <summary>
@@ -835,7 +835,7 @@ namespace GaldaLin.TouchApp
          writer.WriteValue(fd.DateRetrieved);
          writer.WriteEndElement();
 
-         writer.WriteStartElement(ALWAY_UPDATE);
+         writer.WriteStartElement(ALWAYS_UPDATE);
          writer.WriteValue(fd.AlwaysUpdate);
          writer.WriteEndElement();
 
@@ -1134,9 +1134,9 @@ namespace GaldaLin.TouchApp
                         read = false;
                      }
                         continue;
-                     case ALWAY_UPDATE:
+                     case ALWAYS_UPDATE:
                      {
-                        reader.ReadStartElement(ALWAY_UPDATE);
+                        reader.ReadStartElement(ALWAYS_UPDATE);
                         alwaysUpdate = reader.ReadContentAsBoolean();
                         reader.ReadEndElement();
                         read = false;

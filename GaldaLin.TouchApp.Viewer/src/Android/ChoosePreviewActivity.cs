@@ -250,7 +250,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 {
                     // A splash timeout does not abort setup. The image is cleared and setup goes
                     // on without it.
-                    await DownloadSpashImage(applicationView.Properties.AndroidProperties.ImageSplash);
+                    await DownloadSplashImage(applicationView.Properties.AndroidProperties.ImageSplash);
                 }
                 catch (OperationCanceledException ex)
                 {
@@ -279,7 +279,7 @@ Touch screen to download it again during app startup.";
                             TraceLog.Error(TAG, "Exception registering preview app tags with Azure\n{0}", t.Exception.GetBaseException());
                         }, TaskContinuationOptions.OnlyOnFaulted);
 
-                var updateCachceTask = Task.Run(() =>
+                var updateCacheTask = Task.Run(() =>
                     updater.UpdateCache().ContinueWith(t =>
                         {
                             // validate and log results
@@ -298,7 +298,7 @@ Touch screen to download it again during app startup.";
 
                 // A fault in either task rethrows here and lands in the outer catch, which returns
                 // false.
-                await Task.WhenAll(updateAppInfoTask, updateCachceTask);
+                await Task.WhenAll(updateAppInfoTask, updateCacheTask);
                 TraceLog.Error(TAG, "Preview content has been updates");
 
                 return true;
@@ -332,7 +332,7 @@ Touch screen to download it again during app startup.";
         /// Returns the local splash path. It returns null if the request failed before the path was
         /// set. Web errors are logged and swallowed; IO and any other errors are logged and rethrown.
         /// </summary>
-        private async Task<string> DownloadSpashImage(string splashUrlstr, CancellationToken cancelToken = default(CancellationToken))
+        private async Task<string> DownloadSplashImage(string splashUrlstr, CancellationToken cancelToken = default(CancellationToken))
         {
             string imgLocPath = null;
             var splashUrl = new Uri(splashUrlstr);

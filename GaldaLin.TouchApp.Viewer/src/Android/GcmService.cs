@@ -379,11 +379,9 @@ namespace GaldaLin.TouchApp.Viewer.Android
 			// Spherical law of cosines. Being inside means the central angle is below radius/Re,
 			// and since cos falls as the angle grows, the test compares cosines the other way
 			// round. For example, a 10 km radius gives cos(10/6371), about 0.9999988.
-			double distance = Convert.ToDouble(geoRadius);
-			var dist2 = Math.Cos(distance / Re);
-			var dist3 = Math.Sin((geoLatitude) * TORADIANS) * Math.Sin((latitude) * TORADIANS) + Math.Cos((geoLatitude) * TORADIANS) * Math.Cos((latitude) * TORADIANS) * Math.Cos(((longitude) - (geoLongitude)) * TORADIANS);
-			var is_within_radius = dist2 < dist3;
-			return is_within_radius;
+			var cosRadius = Math.Cos(geoRadius / Re);
+			var cosDistance = Math.Sin((geoLatitude) * TORADIANS) * Math.Sin((latitude) * TORADIANS) + Math.Cos((geoLatitude) * TORADIANS) * Math.Cos((latitude) * TORADIANS) * Math.Cos(((longitude) - (geoLongitude)) * TORADIANS);
+			return cosRadius < cosDistance;
 		}
 	}
 }

@@ -42,11 +42,11 @@ namespace GaldaLin.TouchApp.Viewer.Android
         /// </summary>
         public static GeoLocPromptFragment NewInstance(string origin, GeolocationPermissions.ICallback callback)
         {
-            var frag1 = new GeoLocPromptFragment { Arguments = new Bundle() };
+            var fragment = new GeoLocPromptFragment { Arguments = new Bundle() };
 
-            frag1.Arguments.PutString("origin", origin);
-            frag1.GeoCallback = callback;
-            return frag1;
+            fragment.Arguments.PutString("origin", origin);
+            fragment.GeoCallback = callback;
+            return fragment;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -457,9 +457,9 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 CancelHideSettings();
                 if (y > htmlScrollOffset.Value)
                 {
-                    var _distance = y - htmlScrollOffset.Value;
-                    refreshPullDown.Alpha = ((_distance - 10) / 100);
-                    if (_distance > _pullLimit)
+                    var distance = y - htmlScrollOffset.Value;
+                    refreshPullDown.Alpha = ((distance - 10) / 100);
+                    if (distance > _pullLimit)
                     {
                         refreshPullDown.SetColorFilter(Color.Blue, PorterDuff.Mode.SrcIn);
                         pleaseRefresh = true;
@@ -467,8 +467,8 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     else
                     {
                         refreshPullDown.SetColorFilter(Color.Transparent);
-                        refreshPullDown.Rotation = _distance > _pullLimitThreshold ? _distance - _pullLimitThreshold : 0;
-                        refreshPullDown.TranslationY = _distance;
+                        refreshPullDown.Rotation = distance > _pullLimitThreshold ? distance - _pullLimitThreshold : 0;
+                        refreshPullDown.TranslationY = distance;
                         pleaseRefresh = false;
                     }
                 }

@@ -88,7 +88,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
 
             // Ellipsis is known only after layout, so the check waits for the first global layout
             // pass.
-            Title.ViewTreeObserver.GlobalLayout += elipsize;
+            Title.ViewTreeObserver.GlobalLayout += ellipsize;
 
             Back.Click += OnBackBtnPress;
 
@@ -102,7 +102,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         /// </summary>
         /// <param name="sender">Sender.</param>
         /// <param name="e">Event Args.</param>
-        public void elipsize(Object sender, EventArgs e)
+        public void ellipsize(Object sender, EventArgs e)
         {
             // Layout can still be null if no layout has happened; line 0 is the first line of the
             // title.
@@ -113,7 +113,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             }
             // Unsubscribes so the check runs only once and the padding is not reset on later
             // layouts.
-            title.ViewTreeObserver.GlobalLayout -= elipsize;
+            title.ViewTreeObserver.GlobalLayout -= ellipsize;
         }
 
         /// <summary>

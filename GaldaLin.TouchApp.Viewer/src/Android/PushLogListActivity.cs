@@ -63,7 +63,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             // load.
             if(currentList == null)
             {
-                currentList = await LoadPublishLog(true);
+                currentList = await LoadPushLogs(true);
             }
 
             if(!currentList.Any())
@@ -86,9 +86,9 @@ namespace GaldaLin.TouchApp.Viewer.Android
         }
 
         /// <summary>
-        /// Loads the publish log.
+        /// Loads the push logs.
         /// </summary>
-        private async Task<List<Logs>> LoadPublishLog(bool serverRefresh)
+        private async Task<List<Logs>> LoadPushLogs(bool serverRefresh)
         {
             var appInfo = AppCore.CurrentAppInfo;
             
@@ -131,7 +131,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             }
 
             // Always returns just the first page of newest logs from the local database.
-            return AppCore.PushLogDB.GetLatestDecending().Take(maxGet).ToList();
+            return AppCore.PushLogDB.GetLatestDescending().Take(maxGet).ToList();
         }
 
         /// <summary>
@@ -149,7 +149,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
             {
                 // Blocks the UI thread on the load; with serverRefresh false no network call is
                 // made.
-                currentList = LoadPublishLog(false).Result;
+                currentList = LoadPushLogs(false).Result;
 
                 lstView.RemoveAllViewsInLayout();
 
@@ -196,7 +196,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
         /// </summary>
         public void onLoadMore(Object sender, EndlessListEvent e)
         {
-            var results = AppCore.PushLogDB.GetLatestDecending()
+            var results = AppCore.PushLogDB.GetLatestDescending()
                                            .Skip(e.Page * maxGet)
                                            .Take(maxGet).ToList();
 

@@ -33,15 +33,15 @@ namespace GaldaLin.TouchApp.Viewer.Android
             var btnCacheUpdate = FindViewById<Button>(Resource.Id.se_btnCacheUpdate);
             var btnCacheUpdateAll = FindViewById<Button>(Resource.Id.se_btnCacheUpdateAll);
             var btnClearCache = FindViewById<Button>(Resource.Id.se_btnClearCache);
-            var btnSearch = FindViewById<Button>(Resource.Id.se_btnPreview);
+            var btnPreview = FindViewById<Button>(Resource.Id.se_btnPreview);
 
             if (!AppCore.IsPreviewApp)
             {
-                btnSearch.Visibility = ViewStates.Gone;
+                btnPreview.Visibility = ViewStates.Gone;
             }
             else
             {
-                btnSearch.Click += (e, f) =>
+                btnPreview.Click += (e, f) =>
                 {
                     var intent = new Intent(this, typeof(ChoosePreviewActivity));
                     // ClearTop reuses an existing ChoosePreviewActivity in the back stack instead
