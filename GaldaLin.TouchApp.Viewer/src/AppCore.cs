@@ -129,8 +129,7 @@ namespace GaldaLin.TouchApp.Viewer
             var seq = Random.NextSequence(numChars, 0, GEN_FILE_CHARS.Length);
 			var rand = from val in seq
 			           select GEN_FILE_CHARS[val];
-            string path = string.Format("{0}{1}", string.Concat(rand), suffix);
-            return path;
+            return string.Format("{0}{1}", string.Concat(rand), suffix);
         }
 
 		public static string DataPath 

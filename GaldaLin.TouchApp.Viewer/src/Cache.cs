@@ -677,8 +677,7 @@ namespace GaldaLin.TouchApp.Viewer
             {
                 throw new ArgumentNullException("relPath");
             }
-            var fname = Path.Combine(CachePath, relPath);
-            return fname;
+            return Path.Combine(CachePath, relPath);
         }
 
         /// <summary>

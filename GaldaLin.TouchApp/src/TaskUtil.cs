@@ -462,9 +462,9 @@ namespace GaldaLin.TouchApp
         public static IEnumerable<Task> CancelOnException (IEnumerable<Task> tasks, CancellationTokenSource cancelSource)
         {
             if (tasks == null)
-                throw new ArgumentNullException ($"{nameof (tasks)}");
+                throw new ArgumentNullException (nameof (tasks));
             if (cancelSource == null)
-                throw new ArgumentNullException ($"{nameof (cancelSource)}");
+                throw new ArgumentNullException (nameof (cancelSource));
             
             return CancelOnException (tasks, cancelSource, CancellationToken.None);
         }
@@ -472,9 +472,9 @@ namespace GaldaLin.TouchApp
         public static IEnumerable<Task> CancelOnException (IEnumerable<Task> tasks, CancellationTokenSource cancelSource, CancellationToken cancellationToken)
         {
             if (tasks == null)
-                throw new ArgumentNullException ($"{nameof (tasks)}");
+                throw new ArgumentNullException (nameof (tasks));
             if (cancelSource == null)
-                throw new ArgumentNullException ($"{nameof (cancelSource)}");
+                throw new ArgumentNullException (nameof (cancelSource));
 
             Action<Task> onComplete = completed => {
                 cancellationToken.ThrowIfCancellationRequested ();
@@ -499,9 +499,9 @@ namespace GaldaLin.TouchApp
         public static IEnumerable<Task<T>> CancelOnException<T> (IEnumerable<Task<T>> tasks, CancellationTokenSource cancelSource)
         {
             if (tasks == null)
-                throw new ArgumentNullException ($"{nameof (tasks)}");
+                throw new ArgumentNullException (nameof (tasks));
             if (cancelSource == null)
-                throw new ArgumentNullException ($"{nameof (cancelSource)}");
+                throw new ArgumentNullException (nameof (cancelSource));
 
             return CancelOnException<T> (tasks, cancelSource, CancellationToken.None);
         }
@@ -512,9 +512,9 @@ namespace GaldaLin.TouchApp
         public static IEnumerable<Task<T>> CancelOnException<T> (IEnumerable<Task<T>> tasks, CancellationTokenSource cancelSource, CancellationToken cancellationToken)
         {
             if (tasks == null)
-                throw new ArgumentNullException ($"{nameof (tasks)}");
+                throw new ArgumentNullException (nameof (tasks));
             if (cancelSource == null)
-                throw new ArgumentNullException ($"{nameof (cancelSource)}");
+                throw new ArgumentNullException (nameof (cancelSource));
 
             Func<Task<T>, T> onComplete = completed => {
                 cancellationToken.ThrowIfCancellationRequested ();
@@ -553,11 +553,11 @@ namespace GaldaLin.TouchApp
             CancellationToken cancelToken, bool callOnThisThread = false)
         {
             if (inputs == null)
-                throw new ArgumentNullException ($"{nameof (inputs)}");
+                throw new ArgumentNullException (nameof (inputs));
             if (taskFunc == null)
-                throw new ArgumentNullException ($"{nameof (taskFunc)}");
+                throw new ArgumentNullException (nameof (taskFunc));
             if (semaphore == null)
-                throw new ArgumentNullException ($"{nameof (semaphore)}");
+                throw new ArgumentNullException (nameof (semaphore));
 
             // Token already cancelled: every input maps to the same cancelled task, and taskFunc
             // is never called.

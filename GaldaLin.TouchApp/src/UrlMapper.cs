@@ -168,10 +168,7 @@ namespace GaldaLin.TouchApp
 
 
 
-            Uri tempUri = new Uri(baseUri, relUrl);
-
-            var mappedUrl = MapURL(tempUri);
-            return mappedUrl;
+            return MapURL(new Uri(baseUri, relUrl));
         }
 
         /// <summary>
@@ -215,12 +212,12 @@ namespace GaldaLin.TouchApp
             Uri mappedUrl = MapURL(baseUri);
             if (mappedUrl == null)
             {
-                return baseUri.AbsoluteUri.ToString();
+                return baseUri.AbsoluteUri;
             }
 
             if (!ResponseFileMap.ContainsKey(mappedUrl))
             {
-                return mappedUrl.AbsoluteUri.ToString();
+                return mappedUrl.AbsoluteUri;
             }
 
             var mappedFileData = ResponseFileMap[mappedUrl];

@@ -97,8 +97,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        var logs = data.ResourceList(Email, AppId);
-                        return logs;
+                        return data.ResourceList(Email, AppId);
                     }
                 },
                 cancellationToken);
@@ -330,8 +329,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 {
                     // The response stream is written to a temp file, not straight into the cache,
                     // so a failure partway leaves the current cache intact.
-                    var fileTask = TempCacheFile.CreateAsync(stream, false);
-                    var tempFile = await fileTask.ConfigureAwait(false);
+                    var tempFile = await TempCacheFile.CreateAsync(stream, false).ConfigureAwait(false);
                     return new DownloadedFile(tempFile, log.DestinationUrl);
                 }
             }

@@ -230,7 +230,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 }
 
                 updater = new CacheUpdater(email, appid);
-                var cancelTokenSource = updater.CancelTokenSource = new CancellationTokenSource();
+                updater.CancelTokenSource = new CancellationTokenSource();
                 // Progress<T> posts to the context it was created on, the UI thread here. The null
                 // check covers reports that arrive after OnDestroy cleared the field.
                 var progressReport = new Progress<Tuple<int, int>>((t) =>

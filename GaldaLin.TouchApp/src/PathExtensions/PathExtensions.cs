@@ -78,7 +78,7 @@ namespace GaldaLin.TouchApp.PathExtensions
 				relativePath.Append(appendMarker);
 
 			// If the paths are identical, no target segments remain, and the result may be empty.
-			relativePath.Append(String.Join((PathSeparator + "").ToString(), toDirectories));
+			relativePath.Append(String.Join(PathSeparator.ToString(), toDirectories));
 
 			return relativePath.ToString();
 		}
