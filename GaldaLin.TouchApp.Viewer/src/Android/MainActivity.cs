@@ -201,7 +201,7 @@ namespace GaldaLin.TouchApp.Viewer.Android
                 TraceLog.Error(TAG, "Exception updating AppInfo: {0} - {1}", err.GetType().Name, err.Message);
             }
 
-            if (!mIsOnline && AppCore.CurrentAppInfo?.AppType == 1) {
+            if (!mIsOnline && AppCore.CurrentAppInfo?.AppType == AppConsts.APPTYPE_ONLINE) {
                 this.showStatusbar(Resource.String.statusbar_offline);
             } else {
                 this.hideStatusbar();
